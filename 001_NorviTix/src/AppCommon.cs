@@ -6,18 +6,13 @@ using System.Data;
 using System.IO;
 using System.Text;
 using System.Text.Json;
-using CalbeTec;
-using Resources;
+using SgDev;
 using System.Linq;
-using NorviTix.BleOpt;
-using NorviTix.Mods;
-using NorviTix.v3;
 using NorviTix.Views;
 using Application = Microsoft.Maui.Controls.Application;
 using Page = Microsoft.Maui.Controls.Page;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
-using static Resources.Strings;
 using static System.Net.Mime.MediaTypeNames;
 using System.Diagnostics.Metrics;
 using System.IO.Pipes;
@@ -1056,9 +1051,9 @@ namespace NorviTix
         /// </summary>
         public static async void ScandBle()
         {
-            if (CalbeTec.BleOpt.Ble.IsConnected)
+            if (SgDev.BleOpt.Ble.IsConnected)
             {
-                await CalbeTec.BleOpt.Ble.DisconnectDeviceAsync();
+                await SgDev.BleOpt.Ble.DisconnectDeviceAsync();
 
             }
             await Shell.Current.GoToAsync(nameof(PgBle));

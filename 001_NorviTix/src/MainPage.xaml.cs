@@ -4,7 +4,7 @@ using NorviTix.UserCtl;
 using NorviTix.UsrDisplayAlert;
 using NorviTix.Views;
 using BradeNor;
-using CalbeTec;
+using SgDev;
 
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;

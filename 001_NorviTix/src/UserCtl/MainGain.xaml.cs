@@ -1,11 +1,10 @@
 using System;
 using System.ComponentModel;
-using CommunityToolkit.Maui.Layouts;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using SgDev0;
+using SgDev;
 
 namespace NorviTix.UserCtl;
 

@@ -7,7 +7,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Graphics;
 
-using CalbeTec;
+using SgDev;
 using BradeNor;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using System.ComponentModel.Design.Serialization;

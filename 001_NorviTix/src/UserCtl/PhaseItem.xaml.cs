@@ -6,8 +6,6 @@ using Microsoft.Maui.Graphics;
 
 namespace NorviTix.UserCtl;
 
-[XamlFilePath(
-    "UserCtl\\PhaseItem.xaml")]
 public partial class PhaseItem : ContentView
 {
     /// <summary>

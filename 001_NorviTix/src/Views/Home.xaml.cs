@@ -1,9 +1,8 @@
 namespace NorviTix.Views;
 
-using NorviTix.C_;
 using NorviTix.UserCtl;
 using BradeNor;
-using SgDev.CSysMess;
+using static SgDev.CSysMess;
 
 public partial class Home : IVew
 {

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Platform;
 using NorviTix.UserCtl;
-using CalbeTec;
-using static CalbeTec.CSysMess;
+using SgDev;
+using static SgDev.CSysMess;
 
 
 namespace NorviTix.Views

@@ -2,8 +2,8 @@ using System.Buffers.Text;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
 using NorviTix.UserCtl;
-using CalbeTec;
-using static CalbeTec.CSysMess;
+using SgDev;
+using static SgDev.CSysMess;
 
 namespace NorviTix.Views
 {

@@ -1,11 +1,9 @@
 using SgDev;
-using SgDev.Tools;
 using BradeNor;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using NorviTix.Modes;
-using NorviTix.Tools;
 using NorviTix.UserCtl;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

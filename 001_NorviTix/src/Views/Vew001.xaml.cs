@@ -1,5 +1,5 @@
 using NorviTix.UserCtl;
-using CalbeTec;
+using SgDev;
 using System.Collections.Concurrent;
 namespace NorviTix.Views;
 
