@@ -90,9 +90,7 @@ public partial class PopPwSet : Popup
             AmFunBuild.PwSet(CSysMess.Dm.DevInfo.ProId, pw, true, ref frame);
 
             IsOk = true;
-            // In edit mode this leaves through Shell navigation instead of CloseAsync, so no
-            // result string is returned to the caller.
-            await Shell.Current.GoToAsync("..");
+            await CloseAsync("OK");
 		}
 		else
 		{
