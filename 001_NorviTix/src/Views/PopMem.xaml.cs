@@ -15,6 +15,9 @@ public partial class PopMem : Popup
 
     public event EventHandler<SelectedChangedEventArgs> SelectedItemChanged;
 
+    /// <summary>The view handed back in the event args.</summary>
+    protected virtual IView Opener => null;
+
     public ObservableCollection<object> ItemList
     {
         get { return _items; }
@@ -30,7 +33,7 @@ public partial class PopMem : Popup
                 var btn = new Button
                 {
                     StyleId = "item_" + i,
-                    Text = (item as Modes.LstItem)?.Text,
+                    Text = (item as Modes.LstItem)?.Text ?? (item as Modes.HlpType)?.Text,
                     TextColor = Colors.Black,
                     Background = Colors.White,
                     CornerRadius = 0,
@@ -40,7 +43,7 @@ public partial class PopMem : Popup
                 btn.Clicked += (s, e) =>
                 {
                     Close(item);
-                    SelectedItemChanged?.Invoke(this, new SelectedChangedEventArgs(item, idx, null));
+                    SelectedItemChanged?.Invoke(this, new SelectedChangedEventArgs(item, idx, Opener));
                 };
                 vsl.Children.Add(btn);
             }
