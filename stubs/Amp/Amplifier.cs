@@ -48,6 +48,13 @@ namespace Amp
                 return _store.TryGetValue((slot, group, ch, idx), out var d) ? (byte[])d.Clone() : null;
         }
 
+        /// <summary>The keys of every setting stored, in order.</summary>
+        public List<(byte slot, byte group, byte ch, byte idx)> Stored()
+        {
+            lock (_lock)
+                return _store.Keys.Order().ToList();
+        }
+
         /// <summary>Drops the link, as when the amplifier is carried out of range or switched off.</summary>
         public void GoOutOfRange()
         {

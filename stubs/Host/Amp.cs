@@ -1,9 +1,6 @@
 // Stand-in for Android and MAUI's platform layer: the amplifier in Bluetooth range, and its physical side
 // (supply voltage, limiter lights, going out of range), which the host sets on command.
-using System.Collections;
 using System.Globalization;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Android.Bluetooth;
 
 namespace Host;
@@ -34,31 +31,10 @@ sealed partial class Session
                                   $"preset {_amp.Current}, start-up preset {_amp.StartUp}, limiters {string.Join(" ", _amp.LimitStates)}");
                 for (int i = 0; i < _amp.Valids.Length; i++)
                     if (_amp.Valids[i] != 0) Console.WriteLine($"amp preset {i} \"{_amp.Names[i]}\"");
-                foreach (var (slot, group, c, idx) in Stored())
+                foreach (var (slot, group, c, idx) in _amp.Stored())
                     Console.WriteLine($"amp slot {slot} group 0x{group:X2} ch {c} idx {idx}: {Convert.ToHexString(_amp.Get(slot, group, c, idx) ?? Array.Empty<byte>())}");
                 return;
         }
         Console.WriteLine("error: amp volt N | amp limit CH STATE | amp leave | amp show");
-    }
-
-    /// <summary>The keys of the settings the amplifier holds, in order; each read back through its getter.</summary>
-    IEnumerable<(byte, byte, byte, byte)> Stored()
-    {
-        var keys = new List<(byte, byte, byte, byte)>();
-        if (typeof(Amp.Amplifier).GetField("_store", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(_amp) is IDictionary d)
-        {
-            lock (d.SyncRoot)
-                foreach (var k in d.Keys.Cast<ITuple>().ToList())
-                    keys.Add(((byte)k[0]!, (byte)k[1]!, (byte)k[2]!, (byte)k[3]!));
-        }
-        else
-        {
-            for (int s = 0; s < 16; s++)
-                for (int g = 2; g <= 0x0C; g++)
-                    for (int c = 0; c < 16; c++)
-                        for (int i = 0; i < 64; i++)
-                            if (_amp.Get((byte)s, (byte)g, (byte)c, (byte)i) != null) keys.Add(((byte)s, (byte)g, (byte)c, (byte)i));
-        }
-        return keys.OrderBy(k => k);
     }
 }
