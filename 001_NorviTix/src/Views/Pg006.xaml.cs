@@ -154,6 +154,8 @@ namespace NorviTix.Views
 
         private void eq_PressedCallback(object? sender, CurveEventArgs e)
         {
+            btn_Add.IsVisible = true;
+            btn_Dec.IsVisible = true;
             upd_Fc.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Fc;
             upd_Q.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Q / 100f;
             upd_Gain.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f;
@@ -339,7 +341,7 @@ namespace NorviTix.Views
                     CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f,
                     CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Q / 100f,
                     CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Bypass);
-
+                    upd_Gain.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f;
                     _tmSend.Enabled = true;
                 }
 
@@ -381,10 +383,9 @@ namespace NorviTix.Views
                 CSysMess.Dm.EqList[_chn][eq.CurrEqIndex],
                 true,
                 ref arr);
-            // upd_Gain is not refreshed here even though gain changed, so its display can lag
-            // until the next refresh.
             upd_Fc.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Fc;
             upd_Q.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Q / 100f;
+            upd_Gain.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f;
 
             _cbtn = 1;
             mouseDownTime = DateTime.Now;
@@ -419,6 +420,7 @@ namespace NorviTix.Views
                 CSysMess.Dm.EqList[_chn][eq.CurrEqIndex],
                 true,
                 ref arr);
+            upd_Gain.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f;
             _cbtn = -1;
             mouseDownTime = DateTime.Now;
             _tm.Enabled = true;
