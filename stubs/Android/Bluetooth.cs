@@ -68,6 +68,25 @@ namespace Android.Bluetooth
 
         /// <summary>The host's hook: the devices the radio can reach.</summary>
         public List<IBlePeripheral> Peripherals { get; } = new List<IBlePeripheral>();
+
+        private static int _busy;
+        private static long _runs;
+
+        /// <summary>The host's hook: radio work started so far; the radio is quiet when none is under way.</summary>
+        public static long Runs => Interlocked.Read(ref _runs);
+        public static bool Busy => Volatile.Read(ref _busy) > 0;
+
+        /// <summary>Counts a piece of radio work (a callback, a scan) while it runs.</summary>
+        internal static Action Counted(Action a)
+        {
+            Interlocked.Increment(ref _busy);
+            Interlocked.Increment(ref _runs);
+            return () =>
+            {
+                try { a(); }
+                finally { Interlocked.Decrement(ref _busy); }
+            };
+        }
     }
 
     public class BluetoothDevice : Java.Lang.Object
@@ -122,8 +141,9 @@ namespace Android.Bluetooth
         /// <summary>Runs a callback on the connection's background thread, in order; dropped once closed.</summary>
         private void Post(Action a)
         {
+            var run = BluetoothAdapter.Counted(() => { if (!_closed) a(); });
             lock (this)
-                _chain = _chain.ContinueWith(_ => { if (!_closed) a(); }, TaskScheduler.Default);
+                _chain = _chain.ContinueWith(_ => run(), TaskScheduler.Default);
         }
 
         internal void Open()
@@ -266,7 +286,7 @@ namespace Android.Bluetooth.LE
         {
             lock (_scans) _scans.Add(callback);
             var found = BluetoothAdapter.DefaultAdapter.Peripherals.Where(p => p.InRange).ToList();
-            Task.Run(() =>
+            Task.Run(BluetoothAdapter.Counted(() =>
             {
                 foreach (var p in found)
                 {
@@ -274,7 +294,7 @@ namespace Android.Bluetooth.LE
                         if (!_scans.Contains(callback)) return;
                     callback.OnScanResult(ScanCallbackType.AllMatches, new ScanResult(new BluetoothDevice(p)));
                 }
-            });
+            }));
         }
 
         public void StopScan(ScanCallback callback)

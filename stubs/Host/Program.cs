@@ -137,14 +137,19 @@ sealed partial class Session
 
     Page CurrentPage => _shell?.CurrentPage;
 
-    /// <summary>Lets dispatched work, timers and async continuations run until the app is idle (at most ~2 s).</summary>
+    /// <summary>
+    /// Lets dispatched work, timers, async continuations and the radio run until the app is idle: 50 ms
+    /// with no Bluetooth work and at most one loop item (loop work alone is waited for ~2 s at most,
+    /// Bluetooth work ~5 s).
+    /// </summary>
     async Task Settle()
     {
-        for (int i = 0; i < 40; i++)
+        for (int i = 0; i < 100; i++)
         {
-            long n = _loop.Executed;
+            long n = _loop.Executed, r = Android.Bluetooth.BluetoothAdapter.Runs;
             await Task.Delay(50);
-            if (_loop.Executed - n <= 1) return;
+            bool radio = r != Android.Bluetooth.BluetoothAdapter.Runs || Android.Bluetooth.BluetoothAdapter.Busy;
+            if (!radio && (_loop.Executed - n <= 1 || i >= 40)) return;
         }
     }
 
