@@ -19,6 +19,7 @@ namespace SgDev
         private readonly Scan _scan;
         private readonly Gatt _cb;
         private BluetoothGatt _gatt;
+        private string _address;
         private BluetoothGattCharacteristic _write;
         private volatile bool _ready;
 
@@ -45,6 +46,7 @@ namespace SgDev
         public void Connect(BluetoothDevice device)
         {
             Drop();
+            _address = device.Address;
             _gatt = device.ConnectGatt(Android.App.Application.Context, false, _cb);
         }
 
@@ -66,6 +68,7 @@ namespace SgDev
         {
             var g = _gatt;
             _gatt = null;
+            _address = null;
             _ready = false;
             g?.Disconnect();
             g?.Close();
@@ -73,9 +76,19 @@ namespace SgDev
 
         private void Fail(BluetoothGatt gatt)
         {
-            if (gatt != _gatt) return;
+            if (!Mine(gatt)) return;
             Drop();
-            OnInitiCompleted?.Invoke(this, false);
+            Completed(false);
+        }
+
+        // Callbacks may come before ConnectGatt has returned the gatt, so the link is known by its address.
+        private bool Mine(BluetoothGatt gatt) => _address != null && gatt.Device?.Address == _address;
+
+        // The app's handler shows a toast, so the outcome is reported on the UI thread when there is one.
+        private void Completed(bool ok)
+        {
+            if (Application.Current?.Dispatcher is { } d) d.Dispatch(() => OnInitiCompleted?.Invoke(this, ok));
+            else OnInitiCompleted?.Invoke(this, ok);
         }
 
         private class Scan : ScanCallback
@@ -95,7 +108,7 @@ namespace SgDev
 
             public override void OnConnectionStateChange(BluetoothGatt gatt, GattStatus status, ProfileState newState)
             {
-                if (gatt != _s._gatt) return;
+                if (!_s.Mine(gatt)) return;
                 if (newState == ProfileState.Connected && status == GattStatus.Success)
                 {
                     if (!gatt.DiscoverServices()) _s.Fail(gatt);
@@ -114,7 +127,7 @@ namespace SgDev
 
             public override void OnServicesDiscovered(BluetoothGatt gatt, GattStatus status)
             {
-                if (gatt != _s._gatt) return;
+                if (!_s.Mine(gatt)) return;
                 var svc = status == GattStatus.Success ? gatt.GetService(ServiceUuid) : null;
                 _s._write = svc?.GetCharacteristic(WriteUuid);
                 var notify = svc?.GetCharacteristic(NotifyUuid);
@@ -126,19 +139,20 @@ namespace SgDev
 
             public override void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, GattStatus status)
             {
-                if (gatt != _s._gatt) return;
+                if (!_s.Mine(gatt)) return;
                 if (status != GattStatus.Success)
                 {
                     _s.Fail(gatt);
                     return;
                 }
+                _s._gatt = gatt;
                 _s._ready = true;
-                _s.OnInitiCompleted?.Invoke(_s, true);
+                _s.Completed(true);
             }
 
             public override void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, byte[] value)
             {
-                if (gatt == _s._gatt && characteristic.Uuid.Equals(NotifyUuid)) _s.Notified?.Invoke(value);
+                if (_s.Mine(gatt) && characteristic.Uuid.Equals(NotifyUuid)) _s.Notified?.Invoke(value);
             }
         }
     }
