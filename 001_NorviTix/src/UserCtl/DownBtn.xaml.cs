@@ -1,31 +1,18 @@
 namespace NorviTix.UserCtl;
 
 /// <summary>
-/// A drop-down style button: shows the current choice, the page opens the list on Clicked.
+/// The crossover page's drop-down button: BradeNor's DownButton, coloured with a plain Color.
 /// </summary>
-public partial class DownBtn : ContentView
+public class DownBtn : BradeNor.DownButton
 {
     public DownBtn()
     {
-        InitializeComponent();
-    }
-
-    public string Text
-    {
-        get { return btn.Text; }
-        set { btn.Text = value; }
+        TextColor = Colors.White;
     }
 
     public Color BackColor
     {
-        get { return btn.BackgroundColor; }
-        set { btn.BackgroundColor = value; }
-    }
-
-    public event EventHandler? Clicked;
-
-    private void btn_Clicked(object? sender, EventArgs e)
-    {
-        Clicked?.Invoke(this, new EventArgs());
+        get { return (BackgroundEx as SolidColorBrush)?.Color; }
+        set { BackgroundEx = new SolidColorBrush(value); }
     }
 }
