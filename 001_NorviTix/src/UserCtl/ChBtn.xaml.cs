@@ -5,9 +5,6 @@ namespace NorviTix.UserCtl;
 /// </summary>
 public partial class ChBtn : ContentView
 {
-    // Set while code changes the check box, so only the user's toggles raise CheckedChanged.
-    private bool _busy;
-
     public ChBtn()
     {
         InitializeComponent();
@@ -48,12 +45,6 @@ public partial class ChBtn : ContentView
     public bool IsChecked
     {
         get { return chk.IsChecked; }
-        set
-        {
-            _busy = true;
-            chk.IsChecked = value;
-            _busy = false;
-        }
     }
 
     public event EventHandler? CheckedChanged;
@@ -62,8 +53,6 @@ public partial class ChBtn : ContentView
 
     private void chk_CheckedChanged(object? sender, CheckedChangedEventArgs e)
     {
-        if (_busy)
-            return;
         CheckedChanged?.Invoke(this, new EventArgs());
     }
 
