@@ -7,8 +7,6 @@ namespace NorviTix.UserCtl;
 public partial class LmtItem : ContentView
 {
     private float _value;
-    private float _minValue;
-    private float _maxValue = 100;
     private bool _auto;
     // Set while code moves the slider, so only the user's moves raise ValueChanged.
     private bool _busy;
@@ -48,10 +46,9 @@ public partial class LmtItem : ContentView
 
     public float MinValue
     {
-        get { return _minValue; }
+        get { return (float)sld.Minimum; }
         set
         {
-            _minValue = value;
             _busy = true;
             if (value > sld.Maximum)
                 sld.Maximum = value;
@@ -62,10 +59,9 @@ public partial class LmtItem : ContentView
 
     public float MaxValue
     {
-        get { return _maxValue; }
+        get { return (float)sld.Maximum; }
         set
         {
-            _maxValue = value;
             _busy = true;
             if (value < sld.Minimum)
                 sld.Minimum = value;
