@@ -38,11 +38,14 @@ public class JobTests10to18
         string o = new HostRun().Run(Online("tap btn_InEq",
             $"touch eq down {X1k} 322.8", $"touch eq move {X1k} 227.8", $"touch eq up {X1k} 227.8", "wait 400", "amp show",
             "press btn_Add", "wait 600", "release btn_Add", "wait 400", "amp show",
+            "touch eq down 640 20", "touch eq up 640 20",                    // a tap away from every band
             "tap btn_Bp", "amp show",
             "tap btn_Rst", "tap btn_Yes", "amp show"));
         const string band = "slot 0 group 0x06 ch 0 idx 17";
         Assert.Equal("00E80358028D0000", Stored(o, 1, band));        // dragged to 1000 Hz, +6.00 dB, Q 1.41
         Assert.InRange(EqGain(Stored(o, 2, band)), 900, 1500);       // + held 0.6 s: repeats (a tap gives 1-2 steps)
+        Assert.Contains("\nbtn_Add ImageButton", After(o, "amp show", 2));
+        Assert.DoesNotContain("\nbtn_Add ImageButton", After(o, "touch eq up 640 20"));
         Assert.StartsWith("01", Stored(o, 3, "slot 0 group 0x06 ch 0 idx 0"));
         Assert.StartsWith("01", Stored(o, 3, band));
         Assert.Contains("lbl_Bypass Label \"BYPASS\"", After(o, "tap btn_Bp"));
@@ -88,14 +91,15 @@ public class JobTests10to18
     {
         string o = new HostRun().Run(Online("tap btn_Delay", "slide DelayItem#2/sld 3400", "wait 400", "amp show",
             "press DelayItem#2/btn_Add", "wait 600", "release DelayItem#2/btn_Add", "wait 400", "amp show",
-            "tap btn_Unit"));
+            "slide DelayItem#3/sld 99999", "tap btn_Unit", "tap item_1", "tap btn_Unit", "tap item_2",
+            "tap lbl_Titel", "tap btn_Delay", "wait 400", "amp show"));
         Assert.Equal("6400", Stored(o, 1, "slot 0 group 0x04 ch 1 idx 0"));   // 340.0 mm = 1.00 ms
         Assert.Contains("DelayItem#2/lbl_Value Label \"340.0mm\"", After(o, "wait 400", 1));
         ushort t = BitConverter.ToUInt16(Convert.FromHexString(Stored(o, 2, "slot 0 group 0x04 ch 1 idx 0")));
         Assert.InRange(t, 106, 2000);                                         // + held 0.6 s: repeats (a tap gives 1-2 steps of 0.02 ms)
-        string units = HostRun.Last(o);
-        Assert.Contains("popup: PopMem", units);
-        Assert.Contains("\"ms\"", units);
+        Assert.Contains("DelayItem#3/lbl_Value Label \"20.000ms\"", After(o, "tap item_1"));
+        Assert.Contains("DelayItem#3/lbl_Value Label \"267.72inch\"", After(o, "tap btn_Delay"));  // kept on coming back
+        Assert.Equal("D007", Stored(o, 3, "slot 0 group 0x04 ch 2 idx 0"));   // still 20.00 ms: the unit is only shown
     }
 
     [Fact]

@@ -107,6 +107,7 @@ public class JobTests1to9
         string o = new HostRun().Run(Online("tap btn_Crve", "tap dwn_H", "tap item_4", "tap upt_H/btn_Add", "wait 300",
             "touch eq down 9 227", "touch eq move 290 227", "touch eq up 290 227", "wait 300",
             "tap upt_L/btn_Val", "tap btn_5", "tap btn_0", "tap btn_0", "tap btn_Ok",
+            "tap btn_Copy", "tap vls_to/CheckBoxEx#4/chk", "tap btn_Ok", "tap btn_Close", "amp show",   // refused, then Cancel
             "tap btn_Copy", "tap vls_from/CheckBoxEx#1/chk", "tap vls_to/CheckBoxEx#3/chk", "tap btn_Ok", "amp show"));
         Assert.Contains("dwn_H Button \"ButterWorth 24dB\"", HostRun.Last(o));
         Assert.Contains("upt_H/btn_Val Button \"100\"", HostRun.Last(o));
@@ -114,6 +115,8 @@ public class JobTests1to9
         Assert.Contains("amp slot 0 group 0x09 ch 0 idx 0: F4010301", o);
         Assert.Contains("amp slot 0 group 0x08 ch 2 idx 0: 64000300", o);
         Assert.Contains("toast: Channel copy successful!", o);
+        Assert.Contains("toast: Please select the copy source channel and target channel.", o);
+        Assert.DoesNotContain("ch 3 idx", o);                        // the Cancel after the refused OK copied nothing
     }
 
     [Fact]

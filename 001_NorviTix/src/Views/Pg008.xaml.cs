@@ -63,8 +63,8 @@ public partial class Pg008 : ContentView,IVew
                 ctl.Margin = new Thickness(0, 6, 0, 6);
                 ctl.Text = txt;
                 ctl.Output = output;
-                // The unit is always "mm" here. The popup selection handler does not change it.
-                ctl.Unit = "mm";
+                // Rows show the unit last picked from the unit list.
+                ctl.Unit = _unit;
                 ctl.ValueChanged += item_ValueChanged;
                 vsl.Children.Add(ctl);
                 await Task.Delay(10);
@@ -172,5 +172,13 @@ public partial class Pg008 : ContentView,IVew
 
     private void uint_SelectedItemChanged(object? sender, SelectedChangedEventArgs e)
     {
+        _unit = (e.SelectedItem as Modes.LstItem).Text;
+        foreach (var item in vsl.Children)
+        {
+            if (item is UserCtl.DelayItem ctl)
+            {
+                ctl.Unit = _unit;
+            }
+        }
     }
 }

@@ -128,8 +128,8 @@ public partial class PopCopy : Popup
 
     private async void btn_Ok_Clicked(object sender, EventArgs e)
     {
-        // The results are reset on each press, so an earlier attempt that showed the notice leaves
-        // nothing behind.
+        // The results are reset on each press, and again when the notice is shown, so a refused
+        // press leaves nothing behind.
         _fromchn = "";
         _toList.Clear();
         foreach (Microsoft.Maui.IView obj in vls_from.Children)
@@ -161,6 +161,8 @@ public partial class PopCopy : Popup
         if (_fromchn == "" || _toList.Count == 0)
         {
             var toast = Toast.Make("Please select the copy source channel and target channel.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14);
+            _fromchn = "";
+            _toList.Clear();
             await toast.Show();
 
             return;

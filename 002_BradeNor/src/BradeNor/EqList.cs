@@ -128,13 +128,13 @@ public class EqList : Filter.TouchGraphicsView, IDrawable
 
     void onDown(object sender, Point p)
     {
-        // Nearest handle wins, but only within PickRadius horizontally.
+        // Nearest handle wins, but only within PickRadius of it in both directions.
         _pickType = -1;
         double best = double.MaxValue;
         void Try(int type, int idx, double fc, double db)
         {
             double dx = GetOffsetX((float)fc) - p.X, dy = OffsetY(db) - p.Y, d = dx * dx + dy * dy;
-            if (Math.Abs(dx) <= PickRadius && d < best) { best = d; _pickType = type; _pickIndex = idx; }
+            if (Math.Abs(dx) <= PickRadius && Math.Abs(dy) <= PickRadius && d < best) { best = d; _pickType = type; _pickIndex = idx; }
         }
         for (int i = 0; i < MainPeqList.Count; i++)
             Try(0, i, MainPeqList[i].Fc, Math.Clamp(MainPeqList[i].Gain, -GainRange, GainRange));
