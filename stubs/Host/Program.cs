@@ -139,8 +139,9 @@ sealed partial class Session
 
     /// <summary>
     /// Lets dispatched work, timers, async continuations and the radio run until the app is idle: 50 ms
-    /// with no Bluetooth work and at most one loop item (loop work alone is waited for ~2 s at most,
-    /// Bluetooth work ~5 s).
+    /// with no Bluetooth work, no frame waiting to go out on a live link, and at most one loop item
+    /// (loop work alone is waited for ~2 s at most, Bluetooth work ~5 s). A frame waits while the app
+    /// sits out the reply timeout of one whose reply was lost when the link dropped.
     /// </summary>
     async Task Settle()
     {
@@ -148,7 +149,8 @@ sealed partial class Session
         {
             long n = _loop.Executed, r = Android.Bluetooth.BluetoothAdapter.Runs;
             await Task.Delay(50);
-            bool radio = r != Android.Bluetooth.BluetoothAdapter.Runs || Android.Bluetooth.BluetoothAdapter.Busy;
+            bool radio = r != Android.Bluetooth.BluetoothAdapter.Runs || Android.Bluetooth.BluetoothAdapter.Busy
+                || (SgDev.BleOpt.Ble?.IsConnected == true && !SgDev.BleOpt.DataList.IsEmpty);
             if (!radio && (_loop.Executed - n <= 1 || i >= 40)) return;
         }
     }
