@@ -278,8 +278,8 @@ namespace NorviTix
         }
 
         /// <summary>
-        /// Writes only the per-preset parameters: delay, EQ, gains, crossovers, limiter and preset
-        /// password. The master volume and mixer are left out.
+        /// Writes only the per-preset parameters: delay, output and input EQ, gains, crossovers,
+        /// limiter and preset password. The master volume and mixer are left out.
         /// </summary>
         public static Queue<byte[]> SetDevPresetData(byte pindex)
         {
@@ -290,10 +290,16 @@ namespace NorviTix
 
             foreach (String chn in CSysMess.Dm.EqList.Keys)
             {
+                if (chn == "In")
+                {
+                    continue;
+                }
                 byte ch = byte.Parse(chn.Replace("Out", ""));
                 AmFunBuild.ChEqMultiSet(CSysMess.Dm.DevInfo.ProId, pindex, ch, CSysMess.Dm.EqList[chn],false, ref proPack);
                 dr.Enqueue(proPack);
             }
+            AmFunBuild.InEqMultiSet(CSysMess.Dm.DevInfo.ProId, pindex, 0, CSysMess.Dm.EqList["In"], false, ref proPack);
+            dr.Enqueue(proPack);
             AmFunBuild.ChGainMultiSet(CSysMess.Dm.DevInfo.ProId, pindex, CSysMess.Dm.ChGainList ,false, ref proPack);
             dr.Enqueue(proPack);
             AmFunBuild.ChHpMultiSet(CSysMess.Dm.DevInfo.ProId, pindex, CSysMess.Dm.HpList, false, ref proPack);
@@ -308,7 +314,7 @@ namespace NorviTix
             return dr;
         }
         /// <summary>
-        /// Reads back the same per-preset set that SetDevPresetData writes, plus input EQ.
+        /// Reads back the same per-preset set that SetDevPresetData writes.
         /// </summary>
         public static Queue<byte[]> GetDevPresetData(byte pindex)
         {

@@ -101,12 +101,15 @@ public partial class MainPage : ContentPage
         try
         {
             // Any exception leaves _isIniti false, which lets OnSizeAllocated try the setup again.
-            CSysMess.Dm = AppCommon.InlitDevMess(pid);
-            CSysMess.Dm.DevInfo.ProId = proid;
+            // A model that can't be built (null) leaves the current one and its product id in place.
+            var dm = AppCommon.InlitDevMess(pid);
+            dm.DevInfo.ProId = proid;
+            CSysMess.Dm = dm;
             _isIniti = true;
         }
         catch (Exception)
         {
+            if (CSysMess.Dm != null) proid = CSysMess.Dm.DevInfo.ProId;
         }
     }
 
@@ -380,7 +383,7 @@ public partial class MainPage : ContentPage
 
     /// <summary>
     /// Raised when the device leaves. The disconnect runs on the calling thread; the UI changes go
-    /// through the dispatcher.
+    /// through the dispatcher. A batch read still under way ends with it.
     /// </summary>
     private async void onDevLeaved(byte[] write, byte[] recdata, ushort comId)
     {
@@ -389,6 +392,9 @@ public partial class MainPage : ContentPage
         Dispatcher.Dispatch(() =>
         {
             CSysMess.Dm.Online = false;
+            _isRead = false;
+            pbar.IsVisible = false;
+            pbar.IsRunning = false;
             btn_Cnnt.Source = "offline.png";
         });
     }

@@ -62,8 +62,16 @@ namespace Amp
             Left?.Invoke();
         }
 
+        /// <summary>Frames still answered before the amplifier goes out of range on its own; -1 stays in range.</summary>
+        public int LeaveAfter { get; set; } = -1;
+
         public void Write(byte[] data, Action<byte[]> notify)
         {
+            if (LeaveAfter >= 0 && LeaveAfter-- == 0)
+            {
+                GoOutOfRange();
+                return;
+            }
             byte[] reply;
             lock (_lock) reply = Answer(data);
             if (reply != null) notify(reply);

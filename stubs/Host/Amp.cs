@@ -23,8 +23,11 @@ sealed partial class Session
                               && ch >= 0 && ch < _amp.LimitStates.Length:
                 _amp.LimitStates[ch] = st;
                 return;
-            case "leave":
+            case "leave" when a.Length == 1:
                 _amp.GoOutOfRange();
+                return;
+            case "leave" when a.Length == 2 && int.TryParse(a[1], out var n) && n >= 0:
+                _amp.LeaveAfter = n;
                 return;
             case "show":
                 Console.WriteLine($"amp: {(_amp.InRange ? "in range" : "out of range")}, voltage {(_amp.Voltage / 100.0).ToString("0.00", inv)} V, " +
@@ -35,6 +38,6 @@ sealed partial class Session
                     Console.WriteLine($"amp slot {slot} group 0x{group:X2} ch {c} idx {idx}: {Convert.ToHexString(_amp.Get(slot, group, c, idx) ?? Array.Empty<byte>())}");
                 return;
         }
-        Console.WriteLine("error: amp volt N | amp limit CH STATE | amp leave | amp show");
+        Console.WriteLine("error: amp volt N | amp limit CH STATE | amp leave [N] | amp show");
     }
 }

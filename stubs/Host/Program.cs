@@ -4,7 +4,7 @@
 //   Host [--data DIR]      app-data folder: --data, else $NORVITIX_DATA, else ~/.norvitix/appdata
 //   screen | tap NAME | press NAME | release NAME | type NAME TEXT | slide NAME VALUE
 //   touch NAME down|move|up X Y (device units, relative to the view) | back | outside | wait MS | quit
-//   amp volt N (hundredths of a volt) | amp limit CH STATE | amp leave | amp show
+//   amp volt N (hundredths of a volt) | amp limit CH STATE | amp leave [N] (after N more frames) | amp show
 // Each command is echoed ("> tap btn_Cnnt"), the app is let run until idle, then the screen is printed:
 // "page: A > B", "title: ...", one line per visible element "NAME Kind value", each open popup
 // ("popup: Type", its elements indented), the last toasts ("toast: TEXT"). Blank lines and lines

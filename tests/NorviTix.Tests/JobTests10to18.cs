@@ -89,11 +89,12 @@ public class JobTests10to18
     [Fact]
     public void Job13_DelayBySliderAndHeldPlusAndUnitList()
     {
-        string o = new HostRun().Run(Online("tap btn_Delay", "slide DelayItem#2/sld 3400", "wait 400", "amp show",
+        string o = new HostRun().Run(Online("tap btn_Delay", "slide DelayItem#2/sld 3400", "slide DelayItem#4/sld 6800", "wait 400", "amp show",
             "press DelayItem#2/btn_Add", "wait 600", "release DelayItem#2/btn_Add", "wait 400", "amp show",
             "slide DelayItem#3/sld 99999", "tap btn_Unit", "tap item_1", "tap btn_Unit", "tap item_2",
             "tap lbl_Titel", "tap btn_Delay", "wait 400", "amp show"));
-        Assert.Equal("6400", Stored(o, 1, "slot 0 group 0x04 ch 1 idx 0"));   // 340.0 mm = 1.00 ms
+        Assert.Equal("6400", Stored(o, 1, "slot 0 group 0x04 ch 1 idx 0"));   // 340.0 mm = 1.00 ms, sent although OUT 4 moved within 150 ms
+        Assert.Equal("C800", Stored(o, 1, "slot 0 group 0x04 ch 3 idx 0"));
         Assert.Contains("DelayItem#2/lbl_Value Label \"340.0mm\"", After(o, "wait 400", 1));
         ushort t = BitConverter.ToUInt16(Convert.FromHexString(Stored(o, 2, "slot 0 group 0x04 ch 1 idx 0")));
         Assert.InRange(t, 106, 2000);                                         // + held 0.6 s: repeats (a tap gives 1-2 steps of 0.02 ms)
@@ -110,12 +111,14 @@ public class JobTests10to18
             "tap btn_Save", "tap btn_No",
             "tap lbl_Titel", "tap btn_Phase", "press PhaseItem#1/btn_Phase0",
             "tap lbl_Titel", "tap btn_Save", "tap btn_3", "tap btn_Load", "tap btn_Yes", "wait 500",
-            "tap lbl_Titel", "tap btn_Phase"));
+            "tap lbl_Titel", "tap btn_Phase",
+            "tap lbl_Titel", "tap btn_Save", "amp leave 2", "tap btn_Load", "tap btn_Yes", "tap btn_Local"));   // leaves mid-load
         Assert.Contains("amp preset 3 ", After(o, "amp show"));
         Assert.Equal("00000001", Stored(o, 1, "slot 3 group 0x07 ch 0 idx 0"));
         Assert.Contains("cover the preset", After(o, "tap btn_Save", 3));    // the second save on slot 3 asks
         Assert.Contains("popup: DisplayAlertEx", After(o, "tap btn_Load"));
-        Assert.Contains("PhaseItem#1/btn_Phase180 ImageButton phase180\n", HostRun.Last(o));   // read back from slot 3
+        Assert.Contains("PhaseItem#1/btn_Phase180 ImageButton phase180\n", After(o, "tap btn_Phase", 3));   // read back from slot 3
+        Assert.Contains("ent_Text Entry", HostRun.Last(o));                 // the page takes presses again
     }
 
     [Fact]
@@ -129,8 +132,8 @@ public class JobTests10to18
             "tap btn_View", "tap btn_Close",
             "tap lbl_Titel", "tap btn_Phase", "press PhaseItem#1/btn_Phase0",
             "tap lbl_Titel", "tap btn_Save", "tap btn_Load", "tap btn_Yes", "wait 500", "amp show",
-            "tap btn_Del", "tap btn_Yes"));
-        string list = After(o, "tap btn_LocSave");
+            "tap btn_Del", "tap btn_Yes", "type ent_Text Live.2", "tap btn_LocSave"));
+        string list = After(o, "tap btn_LocSave", 1);
         Assert.Contains("lbl_Text Label \"Stage\"", list);
         Assert.DoesNotContain("Other", list);
         Assert.Contains("OUT 1: gain 0.0 dB, phase 180", After(o, "tap btn_View"));
@@ -138,7 +141,8 @@ public class JobTests10to18
         Assert.Equal("00000001", Stored(o, 1, "slot 0 group 0x07 ch 0 idx 0"));     // the file's phase sent
         Assert.Contains("archive file", After(o, "tap btn_Del"));
         Assert.False(File.Exists(Path.Combine(h.Data, "DspFiles", "Stage.61806")));
-        Assert.DoesNotContain("\"Stage\"", HostRun.Last(o));
+        Assert.DoesNotContain("\"Stage\"", After(o, "tap btn_Yes"));
+        Assert.Contains("lbl_Text Label \"Live.2\"", HostRun.Last(o));       // a name with a dot is listed too
     }
 
     [Fact]

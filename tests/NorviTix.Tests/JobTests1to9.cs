@@ -81,6 +81,11 @@ public class JobTests1to9
         Assert.Contains("btn_Cnnt ImageButton offline.png", screens[5]);
         Assert.Contains("btn_Cnnt ImageButton online.png", screens[8]);
         Assert.Contains("btn_Cnnt ImageButton offline.png", screens[10]);
+
+        // Leaving in the middle of the first read stops the spinner, and the link button works again.
+        string mid = HostRun.Last(new HostRun().Run("tap dev_61806", "amp leave 5", "press btn_Cnnt", "tap ble_0", "press btn_Cnnt"));
+        Assert.Contains("page: MainPage > PgBle", mid);
+        Assert.DoesNotContain("pbar", mid);
     }
 
     [Fact]
@@ -94,9 +99,10 @@ public class JobTests1to9
     [Fact]
     public void LevelSetsChannelGainMuteAndMasterVolume()
     {
-        string o = new HostRun().Run(Online("tap btn_Gain", "slide Out1/sld -1200", "press Out1/btn_Mute", "slide main/sld 5000",
-            "press main/btn_Mute", "wait 400", "amp show"));
+        string o = new HostRun().Run(Online("tap btn_Gain", "slide Out1/sld -1200", "press Out1/btn_Mute", "slide Out3/sld -600",
+            "slide main/sld 5000", "press main/btn_Mute", "wait 400", "amp show"));
         Assert.Contains("amp slot 0 group 0x07 ch 1 idx 0: 50FB0100", o);
+        Assert.Contains("amp slot 0 group 0x07 ch 3 idx 0: A8FD0000", o);   // sent although the master moved within 150 ms
         Assert.Contains("amp slot 255 group 0x0A ch 0 idx 0: 3201", o);
         Assert.Contains("main/lbl_Value Label \"50%\"", HostRun.Last(o));
     }
@@ -108,15 +114,19 @@ public class JobTests1to9
             "touch eq down 9 227", "touch eq move 290 227", "touch eq up 290 227", "wait 300",
             "tap upt_L/btn_Val", "tap btn_5", "tap btn_0", "tap btn_0", "tap btn_Ok",
             "tap btn_Copy", "tap vls_to/CheckBoxEx#4/chk", "tap btn_Ok", "tap btn_Close", "amp show",   // refused, then Cancel
-            "tap btn_Copy", "tap vls_from/CheckBoxEx#1/chk", "tap vls_to/CheckBoxEx#3/chk", "tap btn_Ok", "amp show"));
-        Assert.Contains("dwn_H Button \"ButterWorth 24dB\"", HostRun.Last(o));
-        Assert.Contains("upt_H/btn_Val Button \"100\"", HostRun.Last(o));
+            "tap btn_Copy", "tap vls_from/CheckBoxEx#1/chk", "tap vls_to/CheckBoxEx#3/chk", "tap btn_Ok", "amp show",
+            "tap upt_H/btn_Add", "tap upt_L/btn_Dec", "tap ChBtn#2/btn", "wait 300", "amp show"));   // HP, LP, channel within 150 ms
+        string copied = HostRun.Last(o[..o.LastIndexOf("\n> tap upt_H/btn_Add", StringComparison.Ordinal)]);
+        Assert.Contains("dwn_H Button \"ButterWorth 24dB\"", copied);
+        Assert.Contains("upt_H/btn_Val Button \"100\"", copied);
         Assert.Contains("amp slot 0 group 0x08 ch 0 idx 0: 64000300", o);
         Assert.Contains("amp slot 0 group 0x09 ch 0 idx 0: F4010301", o);
         Assert.Contains("amp slot 0 group 0x08 ch 2 idx 0: 64000300", o);
         Assert.Contains("toast: Channel copy successful!", o);
         Assert.Contains("toast: Please select the copy source channel and target channel.", o);
         Assert.DoesNotContain("ch 3 idx", o);                        // the Cancel after the refused OK copied nothing
+        Assert.Contains("amp slot 0 group 0x08 ch 0 idx 0: 65000300", HostRun.Last(o));
+        Assert.Contains("amp slot 0 group 0x09 ch 0 idx 0: F3010301", HostRun.Last(o));
     }
 
     [Fact]

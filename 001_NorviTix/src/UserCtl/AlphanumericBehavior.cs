@@ -20,8 +20,8 @@ namespace NorviTix.UserCtl
         {
             var entry = (Entry)sender;
 
-            // Empty or whitespace-only text skips the check, so the field can always be cleared.
-            if (string.IsNullOrWhiteSpace(args.NewTextValue))
+            // Empty text skips the check, so the field can always be cleared.
+            if (string.IsNullOrEmpty(args.NewTextValue))
                 return;
 
             var r = new Regex("^[a-zA-Z0-9]*$");

@@ -199,6 +199,8 @@ public partial class DelayItem : ContentView
         // The timer fires off the UI thread, so the change is dispatched to it.
         Dispatcher.Dispatch(() =>
         {
+            // A tick still queued when the button is released does nothing.
+            if (_cbtn == 0) return;
             TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - mouseDownTime.Ticks);
             // After one second of holding, repeats speed up from the starting interval to 20 ms.
             if (ts.TotalMilliseconds > 1000)

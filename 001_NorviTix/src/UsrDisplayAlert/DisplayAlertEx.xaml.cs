@@ -41,7 +41,7 @@ public partial class DisplayAlertEx : Popup
                 this.btn_Yes.WidthRequest = this.Size.Width;
             }
 
-            if (_dialogType == TipsType.YesNo)
+            else if (_dialogType == TipsType.YesNo)
             {
                 this.lbl_Line1.IsVisible = false;
                 this.btn_Close.IsVisible = false;

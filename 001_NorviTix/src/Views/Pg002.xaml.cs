@@ -153,7 +153,8 @@ namespace NorviTix.Views
                 }
             }
             // Restarts the 150 ms timer so that a slider drag sends one command after it settles,
-            // not one per step.
+            // not one per step. A change still waiting for another channel is sent first.
+            if (_tm.Enabled && _tm.Output != item.Channel) tm_Elapsed(_tm, null);
             _tm.Output = item.Channel;
             _tm.Enabled = true;
         }
@@ -194,6 +195,7 @@ namespace NorviTix.Views
             // Convert.ToByte rounds, and it throws outside the range 0 to 255. The slider range 0
             // to 100 keeps the value inside.
             Dm.MainGain.Gain = Convert.ToByte(main.Value);
+            if (_tm.Enabled && _tm.Output != "main") tm_Elapsed(_tm, null);
             _tm.Output = "main";
             _tm.Enabled = true;
         }

@@ -239,6 +239,7 @@ public partial class Pg003 : ContentView, IVew
 	void onClicked(object? sender, EventArgs e)
 	{
 		ChBtn  btn = (ChBtn)sender;
+		if (_tm.Enabled) tm_Elapsed(_tm, null);
         _chn = btn.Channel;
 		// Switching the main channel rebuilds the overlays so the newly selected channel is not
 		// also drawn as an overlay.
@@ -353,6 +354,7 @@ public partial class Pg003 : ContentView, IVew
 		if(e.Type==0){
 			return;
 		}
+		if (_tm.Enabled && _horl != (e.Type == 1 ? "H" : "L")) tm_Elapsed(_tm, null);
 		if(e.Type==1){
 			_horl="H";
 			CSysMess.Dm.HpList[_chn].Fc=(ushort)(eq.MainHLpList[0].Fc);
@@ -373,7 +375,8 @@ public partial class Pg003 : ContentView, IVew
 		_tm.Enabled = false;
 		byte[] bts=null;
 		byte idx=byte.Parse(_chn.Replace("Out",""));
-		// Only the filter last touched, recorded in _horl, is sent.
+		// Only the filter last touched, recorded in _horl, is sent; a change still waiting for the
+		// other filter or channel is sent before _horl or _chn moves on.
 		if(_horl=="H"){
 			AmFunBuild.ChHpSet(CSysMess.Dm.DevInfo.ProId,0,idx,CSysMess.Dm.HpList[_chn],true,ref bts);
 		}else{
@@ -384,6 +387,7 @@ public partial class Pg003 : ContentView, IVew
 	private void upt_ValueChanged(object sender, EventArgs e)
 	{
 		UpdText upt=sender as UpdText;
+		if (_tm.Enabled && _horl != (upt.StyleId.Equals("upt_H") ? "H" : "L")) tm_Elapsed(_tm, null);
 		if(upt.StyleId.Equals("upt_H")){
 			// The high-pass corner is capped at the low-pass corner, and the low-pass below is
 			// floored at the high-pass, so the two never cross; for example, with LPF 1000, typing

@@ -61,11 +61,11 @@ public partial class Pg005 :  IVew
                         if (str.Contains("k"))
                         {
                             // A "k" suffix means thousands, so "1.25k" is parsed as 1250.
-                            fc = Single.Parse(str.Replace("k", "")) * 1000;
+                            fc = Single.Parse(str.Replace("k", ""), System.Globalization.CultureInfo.InvariantCulture) * 1000;
                         }
                         else
                         {
-                            fc = Single.Parse(str);
+                            fc = Single.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         // Each label is centred on the x offset of its frequency on the curve.
@@ -218,16 +218,22 @@ public partial class Pg005 :  IVew
         private void _tmSend_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // This is a one-shot send, so the timer is turned off again. Only the band under
-            // eq.CurrEqIndex is sent, so it must still point at the band that was edited.
+            // eq.CurrEqIndex is sent, so it must still point at the band that was edited. Band and
+            // gain are read on the UI thread, where they change.
             _tmSend.Enabled = false;
-            byte[] bdata = null;
-            AmFunBuild.InEqSet(Dm.DevInfo.ProId, 0, 0, (byte)eq.CurrEqIndex, Dm.EqList["In"][eq.CurrEqIndex], true, ref bdata);
+            this.Dispatcher.Dispatch(() =>
+            {
+                byte[] bdata = null;
+                AmFunBuild.InEqSet(Dm.DevInfo.ProId, 0, 0, (byte)eq.CurrEqIndex, Dm.EqList["In"][eq.CurrEqIndex], true, ref bdata);
+            });
         }
 
         private void _tm_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             this.Dispatcher.Dispatch(() =>
             {
+                // A tick still queued when the button is released does nothing.
+                if (_cbtn == 0) return;
                 // After the button has been held for more than one second, the repeat speeds up
                 // from the 150/200 ms interval to 20 ms.
                 if (new TimeSpan(DateTime.Now.Ticks - mouseDownTime.Ticks).TotalMilliseconds > 1000)

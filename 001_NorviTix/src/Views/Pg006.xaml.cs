@@ -284,6 +284,7 @@ namespace NorviTix.Views
             }
             ch.BackColor = Color.FromRgb(82, 82, 82);
             ch.TextColor = Color.FromRgb(0, 150, 255);
+            if (_tmSend.Enabled) _tmSend_Elapsed(_tmSend, null);
             _chn = ch.Channel;
             RefreshPage();
         }
@@ -292,14 +293,18 @@ namespace NorviTix.Views
         {
             // The timer auto-resets, so it is switched off first; each edit re-enables it, so a
             // drag fires at most one ChEqSet every 150 ms with the latest stored values instead of
-            // one per move.
+            // one per move. Channel and band are read on the UI thread, where they change; a change
+            // still waiting when the channel is switched is sent first.
             _tmSend.Enabled = false;
-            byte[]? arr = null;
-            byte ch = byte.Parse(_chn.Replace("Out", ""));
-            // Only the currently selected band is sent, so a burst of edits across several bands
-            // within one 150 ms window sends just the last band; every other band keeps its stored
-            // value on the device until it is touched again.
-            AmFunBuild.ChEqSet(CSysMess.Dm.DevInfo.ProId, 0, ch, (byte)eq.CurrEqIndex, CSysMess.Dm.EqList[_chn][eq.CurrEqIndex], true, ref arr);
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                byte[]? arr = null;
+                byte ch = byte.Parse(_chn.Replace("Out", ""));
+                // Only the currently selected band is sent, so a burst of edits across several bands
+                // within one 150 ms window sends just the last band; every other band keeps its stored
+                // value on the device until it is touched again.
+                AmFunBuild.ChEqSet(CSysMess.Dm.DevInfo.ProId, 0, ch, (byte)eq.CurrEqIndex, CSysMess.Dm.EqList[_chn][eq.CurrEqIndex], true, ref arr);
+            });
         }
 
         private void _tm_Elapsed(object? sender, ElapsedEventArgs e)
@@ -309,7 +314,9 @@ namespace NorviTix.Views
             Dispatcher.Dispatch(new Action(() =>
             {
                 // Hold-to-repeat: after one second of holding, the step rate goes from 150 ms to
-                // 20 ms. The Released handlers set the interval back.
+                // 20 ms. The Released handlers set the interval back, and a tick still queued then
+                // does nothing.
+                if (_cbtn == 0) return;
                 TimeSpan elapsedTime = new TimeSpan(DateTime.Now.Ticks - mouseDownTime.Ticks);
                 if (elapsedTime.TotalMilliseconds > 1000)
                     _tm.Interval = 20;
@@ -515,7 +522,7 @@ namespace NorviTix.Views
                 OptType = "Gain",
                 MaxValue = 15f,
                 MinValue = -15f,
-                Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100,
+                Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f,
             };
             pop.ValueChanged += keyValueChanged;
             Application.Current.MainPage.ShowPopupAsync(pop);

@@ -21,8 +21,8 @@ public partial class Pg008 : ContentView,IVew
 	{
 		InitializeComponent();
 
-        // Delay changes are debounced. Each slider change re-enables this timer, and only the
-        // channel that changed last within the 150 ms window is sent.
+        // Delay changes are debounced. Each slider change re-enables this timer, which sends the
+        // channel that changed last.
         _tmSend = new UserCtl.TimerEx();
         _tmSend.Interval = 150;
         _tmSend.AutoReset = true;
@@ -114,8 +114,9 @@ public partial class Pg008 : ContentView,IVew
         // This is the inverse of the /100 scaling, and the cast truncates, so 12.345 stores 1234.
         // The model updates at once, but the device is updated only when the timer fires.
         SgDev.CSysMess.Dm.DelayList[ctl.Output].Time = (UInt16)(ctl.Value * 100);
-        // Only one output key is held, so if two channels change within the interval, only the
-        // later one is sent.
+        // Only one output key is held, so a change still waiting for another channel is sent
+        // first.
+        if (_tmSend.Enabled && _tmSend.Output != ctl.Output) _tmSend_Elapsed(_tmSend, null);
         _tmSend.Output = ctl.Output;
         _tmSend.Enabled = true;
 

@@ -25,6 +25,7 @@ public partial class Pg009 : ContentView, IVew
     {
         InitializeComponent();
         BleOpt.DataReceived += onDataReceived;
+        BleOpt.DevLeaved += onDevLeaved;
     }
     /// <summary>
     /// 初始化
@@ -214,6 +215,19 @@ public partial class Pg009 : ContentView, IVew
         });
     }
     /// <summary>
+    /// A transfer still under way when the device leaves ends with it, so the page takes presses
+    /// again.
+    /// </summary>
+    private void onDevLeaved(byte[] write, byte[] recdata, ushort comId)
+    {
+        Dispatcher.Dispatch(() =>
+        {
+            _isRead = false;
+            pbar.IsVisible = false;
+            pbar.IsRunning = false;
+        });
+    }
+    /// <summary>
     /// 显示设备预设参数
     /// </summary>
     /// <param name="sender">按钮</param>
@@ -266,16 +280,15 @@ public partial class Pg009 : ContentView, IVew
         foreach (string file in files)
         {
             string[] infos = Path.GetFileName(file).Split('.');
-            // Files are named "<name>.<ProId>"; only files whose second dot-separated part matches
-            // the connected device's ProId are listed. A file name without a dot makes infos[1]
-            // throw.
-            if (infos[1] != CSysMess.Dm.DevInfo.ProId.ToString())
+            // Files are named "<name>.<ProId>", and the name may hold dots itself; only files whose
+            // last dot-separated part matches the connected device's ProId are listed.
+            if (infos[^1] != CSysMess.Dm.DevInfo.ProId.ToString())
             {
                 continue;
             }
             var v = new PstItem();
             v.Path = file;
-            v.Text = infos[0];
+            v.Text = Path.GetFileNameWithoutExtension(file);
             var tpp = File.GetCreationTime(file);
             v.CreateTime = tpp.ToString("dd/MM/yyyy HH:mm:ss");
             v.DelClicked += item_DelClicked;

@@ -86,7 +86,7 @@ public partial class PopPwSet : Popup
             }
 
             byte[]? frame = null;
-            // The frame built here is not sent or kept by this method.
+            // The frame is queued for the device here; the copy returned in frame is not kept.
             AmFunBuild.PwSet(CSysMess.Dm.DevInfo.ProId, pw, true, ref frame);
 
             IsOk = true;
