@@ -46,9 +46,6 @@ namespace NorviTix
         {
             try
             {
-                int rows = DeviceDt.Rows.Count;
-                // Reads row 0, so an empty DeviceDt throws here and the method returns null.
-                String str = DeviceDt.Rows[0]["proid"].ToString();
                 // The proid comes from a ushort, so it holds only digits and cannot break the
                 // filter quotes.
                 DataRow[] dr = DeviceDt.Select("proid='" + proId.ToString() + "'");
@@ -81,7 +78,7 @@ namespace NorviTix
                 String[] lbp = dr[0]["lbp"].ToString().Split(',');
                 String[] ltype = dr[0]["ltype"].ToString().Split(',');
                 String[] ngthd = dr[0]["ngthd"].ToString().Split(',');
-                String[] stie = dr[0]["site"].ToString().Split(',');
+                String[] site = dr[0]["site"].ToString().Split(',');
                 String[] side = dr[0]["side"].ToString().Split(',');
                 String[] spk = dr[0]["spk"].ToString().Split(',');
                 String[] eqch = dr[0]["eqch"].ToString().Split(',');
@@ -111,7 +108,7 @@ namespace NorviTix
                     pl.Type = Convert.ToByte(ltype[k]);
                     dm.LpList.Add(chid, pl);
                     P_OutMode pm = new P_OutMode();
-                    pm.Site = Convert.ToByte(stie[k]);
+                    pm.Site = Convert.ToByte(site[k]);
                     pm.Side = Convert.ToByte(side[k]);
                     pm.Spk = Convert.ToByte(spk[k]);
                     dm.OutModeList.Add(chid, pm);
@@ -152,7 +149,6 @@ namespace NorviTix
                     {
                         String inid = "In" + k.ToString();
                         P_Mix mix = new P_Mix();
-                        String mixid = ch + "-" + inid;
                         m.Add(inid, mix);
                     }
                     dm.MixList.Add(ch, m);
@@ -174,7 +170,7 @@ namespace NorviTix
             }
             catch (Exception ex)
             {
-                return null; ;
+                return null;
             }
         }
         /// <summary>
@@ -494,20 +490,20 @@ namespace NorviTix
         {
             DataRow[] rows = DeviceDt.Select("proid='" + CSysMess.Dm.DevInfo.ProId.ToString() + "'");
             int innum = int.Parse(rows[0]["innum"].ToString());
-            McuPreset Mpst = new McuPreset();
-            Mpst.MainGain = CSysMess.Dm.MainGain.Copy();
-            Mpst.MixerList = new P_Mix[CSysMess.Dm.MixList.Keys.Count][];
+            McuPreset preset = new McuPreset();
+            preset.MainGain = CSysMess.Dm.MainGain.Copy();
+            preset.MixerList = new P_Mix[CSysMess.Dm.MixList.Keys.Count][];
             for (byte i = 0; i < CSysMess.Dm.MixList.Keys.Count; i++)
             {
-                Mpst.MixerList[i] = new P_Mix[innum];
+                preset.MixerList[i] = new P_Mix[innum];
                 for (byte j = 0; j < innum; j++)
                 {
-                    Mpst.MixerList[i][j] = CSysMess.Dm.MixList["Out" + i.ToString()]["In" + j.ToString()].Copy();
+                    preset.MixerList[i][j] = CSysMess.Dm.MixList["Out" + i.ToString()]["In" + j.ToString()].Copy();
                 }
             }
 
 
-            return Mpst;
+            return preset;
         }
         /// <summary>
         /// Flattens the current model into arrays in dictionary enumeration order. TbCurrPreset
@@ -515,45 +511,45 @@ namespace NorviTix
         /// </summary>
         public static DevPreset BuildPreset()
         {
-            DevPreset Mpst = new DevPreset();
-            Mpst.ChGainList = new P_Gain[CSysMess.Dm.ChGainList.Keys.Count];
-            Mpst.DelayList = new P_Delay[CSysMess.Dm.DelayList.Keys.Count];
-            Mpst.DevNmae = CSysMess.Dm.DevName;
-            Mpst.HpList = new P_Hlp[CSysMess.Dm.HpList.Keys.Count];
-            Mpst.LpList = new P_Hlp[CSysMess.Dm.LpList.Keys.Count];
-            Mpst.EqList = new P_Eq[CSysMess.Dm.EqList.Keys.Count][];
-            Mpst.Proid = CSysMess.Dm.DevInfo.ProId.ToString();
-            Mpst.Unit = CSysMess.Dm.DevUnit;
-            Mpst.LimitList = new P_Limit[CSysMess.Dm.LimitList.Count];
+            DevPreset preset = new DevPreset();
+            preset.ChGainList = new P_Gain[CSysMess.Dm.ChGainList.Keys.Count];
+            preset.DelayList = new P_Delay[CSysMess.Dm.DelayList.Keys.Count];
+            preset.DevNmae = CSysMess.Dm.DevName;
+            preset.HpList = new P_Hlp[CSysMess.Dm.HpList.Keys.Count];
+            preset.LpList = new P_Hlp[CSysMess.Dm.LpList.Keys.Count];
+            preset.EqList = new P_Eq[CSysMess.Dm.EqList.Keys.Count][];
+            preset.Proid = CSysMess.Dm.DevInfo.ProId.ToString();
+            preset.Unit = CSysMess.Dm.DevUnit;
+            preset.LimitList = new P_Limit[CSysMess.Dm.LimitList.Count];
             int i = 0;
             foreach (string key in CSysMess.Dm.ChGainList.Keys)
             {
-                Mpst.ChGainList[i] = CSysMess.Dm.ChGainList[key].Copy();
+                preset.ChGainList[i] = CSysMess.Dm.ChGainList[key].Copy();
                 i++;
             }
             i = 0;
             foreach (string key in CSysMess.Dm.DelayList.Keys)
             {
-                Mpst.DelayList[i] = CSysMess.Dm.DelayList[key].Copy();
+                preset.DelayList[i] = CSysMess.Dm.DelayList[key].Copy();
                 i++;
             }
             i = 0;
             foreach (string key in CSysMess.Dm.HpList.Keys)
             {
-                Mpst.HpList[i] = CSysMess.Dm.HpList[key].Copy();
+                preset.HpList[i] = CSysMess.Dm.HpList[key].Copy();
                 i++;
             }
             i = 0;
             foreach (string key in CSysMess.Dm.LpList.Keys)
             {
-                Mpst.LpList[i] = CSysMess.Dm.LpList[key].Copy();
+                preset.LpList[i] = CSysMess.Dm.LpList[key].Copy();
                 i++;
             }
             // EqList slot 0 is always the input EQ, and slots 1 onward are Out0, Out1 and so on.
-            Mpst.EqList[0] = new P_Eq[CSysMess.Dm.EqList["In"].Keys.Count];
+            preset.EqList[0] = new P_Eq[CSysMess.Dm.EqList["In"].Keys.Count];
             for (byte j = 0; j < CSysMess.Dm.EqList["In"].Keys.Count; j++)
             {
-                Mpst.EqList[0][j] = CSysMess.Dm.EqList["In"][j].Copy();
+                preset.EqList[0][j] = CSysMess.Dm.EqList["In"][j].Copy();
             }
             
             // This assumes EqList holds "In" plus consecutively numbered "Out" keys; a gap in the
@@ -561,22 +557,22 @@ namespace NorviTix
             for (uint k = 0; k < CSysMess.Dm.EqList.Keys.Count-1; k++)
             {
 
-                Mpst.EqList[k+1] = new P_Eq[CSysMess.Dm.EqList["Out"+ k.ToString()].Keys.Count];
+                preset.EqList[k+1] = new P_Eq[CSysMess.Dm.EqList["Out"+ k.ToString()].Keys.Count];
                 for (uint j = 0; j < CSysMess.Dm.EqList["Out" + k.ToString()].Keys.Count; j++)
                 {
-                    Mpst.EqList[k + 1][j] = CSysMess.Dm.EqList["Out" + k.ToString()][(int) j].Copy();
+                    preset.EqList[k + 1][j] = CSysMess.Dm.EqList["Out" + k.ToString()][(int) j].Copy();
                 }
             }
 
             i = 0;
             foreach (string key in CSysMess.Dm.LimitList.Keys)
             {
-                Mpst.LimitList[i] = CSysMess.Dm.LimitList[key].Copy();
+                preset.LimitList[i] = CSysMess.Dm.LimitList[key].Copy();
                 i++;
             }
 
 
-            return Mpst;
+            return preset;
         }
         /// <summary>
         /// Copies preset arc back into the model by position, using the ChGainList key order for
@@ -585,32 +581,32 @@ namespace NorviTix
         public static void TbCurrPreset(DevPreset arc)
         {
             int i = 0;
-            String[] chgains = CSysMess.Dm.ChGainList.Keys.ToArray();
-            foreach (string key in chgains)
+            String[] channels = CSysMess.Dm.ChGainList.Keys.ToArray();
+            foreach (string key in channels)
             {
                 CSysMess.Dm.ChGainList[key] = arc.ChGainList[i].Copy();
                 i++;
             }
             i = 0;
-            foreach (string key in chgains)
+            foreach (string key in channels)
             {
                 CSysMess.Dm.DelayList[key] = arc.DelayList[i].Copy();
                 i++;
             }
             i = 0;
-            foreach (string key in chgains)
+            foreach (string key in channels)
             {
                 CSysMess.Dm.HpList[key] = arc.HpList[i].Copy();
                 i++;
             }
             i = 0;
-            foreach (string key in chgains)
+            foreach (string key in channels)
             {
                 CSysMess.Dm.LpList[key] = arc.LpList[i].Copy();
                 i++;
             }
             i = 0;
-            foreach (string key in chgains)
+            foreach (string key in channels)
             {
                 CSysMess.Dm.LimitList[key] = arc.LimitList[i].Copy();
                 i++;
@@ -621,7 +617,7 @@ namespace NorviTix
                 CSysMess.Dm.EqList["In"][j] = arc.EqList[0][j].Copy();
             }
             i=0;
-            foreach (string key in chgains)
+            foreach (string key in channels)
             {
                
                 for (int j = 0; j < CSysMess.Dm.EqList[key].Keys.Count; j++)
@@ -730,11 +726,11 @@ namespace NorviTix
                 if (File.Exists(path))
                 {
                     FileStream fr = new FileStream(path, FileMode.Open, FileAccess.Read);
-                    Byte[] byts = new byte[fr.Length];
-                    fr.Read(byts, 0, (int)fr.Length);
+                    Byte[] bytes = new byte[fr.Length];
+                    fr.Read(bytes, 0, (int)fr.Length);
                     fr.Close();
                     // The settings file holds SystemSet as UTF-8 JSON.
-                    CSysMess.SystemSet = JsonSerializer.Deserialize<SystemSet>(byts) as SystemSet;
+                    CSysMess.SystemSet = JsonSerializer.Deserialize<SystemSet>(bytes);
                     CSysMess.Port = CSysMess.SystemSet.Port;
                     CSysMess.BaudRate = CSysMess.SystemSet.BaudRate;
                     CSysMess.SysLang = CSysMess.SystemSet.SysLang;
@@ -776,8 +772,7 @@ namespace NorviTix
             DataRow[] dr = CSysMess.TextDt.Select("frm='Control' and langid='" + FilterValue(CSysMess.SysLang) + "' and cname='" + FilterValue(textIndex) + "' and texttype=2");
             if (dr.Length == 0)
                 return str;
-            String areName = "ctext";
-            str = dr[0][areName].ToString();
+            str = dr[0]["ctext"].ToString();
             return str;
         }
 
@@ -789,8 +784,7 @@ namespace NorviTix
             DataRow[] dr = CSysMess.TextDt.Select("frm='" + FilterValue(frm) + "' and langid='" + FilterValue(CSysMess.SysLang) + "' and cname='" + FilterValue(textIndex) + "'");
             if (dr.Length == 0)
                 return str;
-            String areName = "ctext";
-            str = dr[0][areName].ToString();
+            str = dr[0]["ctext"].ToString();
             return str;
         }
 
@@ -924,22 +918,22 @@ namespace NorviTix
         /// </summary>
         public static float MsToOther(float currentV, String unit)
         {
-            float retV = 1;
+            float factor = 1;
             float lv = currentV;
             float rate = 500 * 0.6096f;
             switch (unit)
             {
                 case "ms":
-                    retV = 1; break;
+                    factor = 1; break;
                 case "cm":
                     // ms / 1000 gives seconds, * 340 gives metres and * 100 gives centimetres. For
                     // example, 2.5 ms gives 85 cm.
                     lv = currentV / 1000f * 340f * 100f; break;
                 case "ft":
-                    // rate is 500 * 0.6096 = 304.8 and retV is 304.8 / 340, about 0.8965 ms per
+                    // rate is 500 * 0.6096 = 304.8 and factor is 304.8 / 340, about 0.8965 ms per
                     // foot. Dividing by it gives feet, so 1 ms is about 1.115 ft.
-                    retV = rate / 340f;
-                    lv = currentV / retV;
+                    factor = rate / 340f;
+                    lv = currentV / factor;
                     break;
                 case "in":
                     // This is the centimetre formula followed by 0.3937008 in per cm. For example,
@@ -956,24 +950,24 @@ namespace NorviTix
         /// </summary>
         public static float OtherToMs(float currentV, String unit)
         {
-            float retV = 1;
+            float factor = 1;
             float lv = currentV;
             float rate = 500 * 0.6096f;
             switch (unit)
             {
                 case "ms":
-                    retV = 1; break;
+                    factor = 1; break;
                 case "cm":
-                    retV = 1 / 340f;
+                    factor = 1 / 340f;
                     // cm * 10 / 340 is the same as cm / 34000 s expressed in ms. For example, 34
                     // cm gives 1 ms.
-                    lv = currentV * 10 * retV;
+                    lv = currentV * 10 * factor;
                     break;
                 case "ft":
-                    retV = rate / 340f;
+                    factor = rate / 340f;
                     // Multiplies by about 0.8965 ms per foot, which mirrors the division in
                     // MsToOther. For example, 10 ft gives about 8.96 ms.
-                    lv = currentV * retV;
+                    lv = currentV * factor;
                     break;
                 case "in":
                     // This undoes the inch chain step by step: inches to cm, to metres, to
@@ -989,8 +983,7 @@ namespace NorviTix
         {
             // Millimetres are turned into centimetres first, so the "cm" branch applies. For
             // example, 340 mm gives 1 ms.
-            float msD = OtherToMs(mmdelay / 10, "cm");
-            return msD;
+            return OtherToMs(mmdelay / 10, "cm");
         }
         public static float MsToMm(float msdelay)
         {
@@ -1025,8 +1018,8 @@ namespace NorviTix
             {
                 sb.Append(b);
             }
-            UInt16 ret = Convert.ToUInt16(sb.ToString(), 2);
-            return ret;
+            return Convert.ToUInt16(sb.ToString(), 2);
+
         }
         /// <summary>
         /// Returns the element itself when it is a Page, otherwise the nearest Page ancestor, or
