@@ -296,7 +296,7 @@ public partial class MainPage : ContentPage
 
             // A 0x03 reply starts a full read: the device model is rebuilt for the reported
             // product id, then every read request is queued and sent one at a time.
-            if (comId == 0x03)
+            if (comId == AmFunBuild.Broadcast)
             {
                 BleOpt.DataList.Clear();
                 // Snapshot of the current model, restored if no model can be built for the
@@ -501,7 +501,7 @@ public partial class MainPage : ContentPage
 
         var pg03 = AppCommon.ViewList["Pg003"] as Pg003;
         pg03.CopyChannel();
-        return;
+
 
 
     }

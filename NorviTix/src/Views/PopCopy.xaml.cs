@@ -58,20 +58,20 @@ public partial class PopCopy : Popup
                     title = string.Format("OUT{0}", i + 1);
                 }
 
-                CheckBoxEx chk = new CheckBoxEx();
-                chk.Text = title;
-                chk.Channel = chn;
+                CheckBoxEx fromChk = new CheckBoxEx();
+                fromChk.Text = title;
+                fromChk.Channel = chn;
                 // Only source boxes get the handler; target boxes change state only through it.
-                chk.CheckedChanged += chk_CheckedChanged;
-                chk.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center;
+                fromChk.CheckedChanged += chk_CheckedChanged;
+                fromChk.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center;
 
-                vls_from.Children.Add(chk);
-                CheckBoxEx chk1 = new CheckBoxEx();
-                chk1.Text = title;
-                chk1.Channel = chn;
-                chk1.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center;
+                vls_from.Children.Add(fromChk);
+                CheckBoxEx toChk = new CheckBoxEx();
+                toChk.Text = title;
+                toChk.Channel = chn;
+                toChk.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center;
 
-                vls_to.Children.Add(chk1);
+                vls_to.Children.Add(toChk);
             }
         }
     }
@@ -83,27 +83,27 @@ public partial class PopCopy : Popup
         {
             if (obj is CheckBoxEx)
             {
-                CheckBoxEx chk1 = (CheckBoxEx)obj;
+                CheckBoxEx toChk = (CheckBoxEx)obj;
                 // Checking a source unticks and disables the target with the same channel, so a
                 // channel cannot be copied onto itself.
                 if (chk.IsChecked)
                 {
-                    if (chk1.Channel == chk.Channel)
+                    if (toChk.Channel == chk.Channel)
                     {
-                        chk1.IsChecked = false;
+                        toChk.IsChecked = false;
                     }
-                    if (chk.Channel == chk1.Channel)
+                    if (chk.Channel == toChk.Channel)
                     {
-                        chk1.Enable = false;
+                        toChk.Enable = false;
                     }
                     else
                     {
-                        chk1.Enable = true;
+                        toChk.Enable = true;
                     }
                 }
                 else
                 {
-                    chk1.Enable = true;
+                    toChk.Enable = true;
                 }
             }
         }
@@ -112,10 +112,10 @@ public partial class PopCopy : Popup
         {
             if (obj is CheckBoxEx)
             {
-                CheckBoxEx chk1 = (CheckBoxEx)obj;
-                if (chk1.Channel != chk.Channel)
+                CheckBoxEx otherChk = (CheckBoxEx)obj;
+                if (otherChk.Channel != chk.Channel)
                 {
-                    chk1.IsChecked = false;
+                    otherChk.IsChecked = false;
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace NorviTix.Views;
 public partial class PopPwSet : Popup
 {
 	private bool _isEdit = false;
-	double _dispHieght;
+	double _dispHeight;
 
     double _dispWidth;
 
@@ -27,7 +27,7 @@ public partial class PopPwSet : Popup
 
         var mainDisplayInfo = DeviceDisplay.Current.MainDisplayInfo;
         _dispWidth = mainDisplayInfo.Width / mainDisplayInfo.Density;
-        _dispHieght = mainDisplayInfo.Height / mainDisplayInfo.Density;
+        _dispHeight = mainDisplayInfo.Height / mainDisplayInfo.Density;
 
         // Starts at half the screen width and 250 high; the edit form later grows it to two thirds
         // of the screen height.
@@ -175,7 +175,7 @@ public partial class PopPwSet : Popup
             }
 
 			// Only a matching current password unlocks the edit form.
-			Size = new Size(_dispWidth / 2, _dispHieght / 3 * 2);
+			Size = new Size(_dispWidth / 2, _dispHeight / 3 * 2);
 
 			grd_cha.IsVisible = true;
 			grd_pw.IsVisible = false;

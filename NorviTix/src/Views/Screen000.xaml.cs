@@ -35,18 +35,13 @@ namespace NorviTix.Views
                     if (grdst.Children.Count == limitNum)
                         return;
 
-                    DisplayInfo displayInfo = DeviceDisplay.Current.MainDisplayInfo;
-                    // Scales the screen width from pixels to device-independent units, then takes
-                    // a third of what remains after 200; e.g. 1080 px at density 3 gives (360 /
-                    // 1.2 - 200) / 3 = 33.3.
-                    var withInfo = (displayInfo.Width / displayInfo.Density / 1.2 - 200) / 3;
                     grdst.Children.Clear();
                     grdst.ColumnDefinitions.Clear();
                     for (int i = 0; i < limitNum; i++)
                     {
                         ///构建LED限制器状态控件
                         string name = "Out" + i.ToString();
-                        string name2 = "CH " + (i + 1).ToString();
+                        string text = "CH " + (i + 1).ToString();
                         grdst.ColumnDefinitions.Add(new ColumnDefinition()
                         {
                             Width = new GridLength(1, GridUnitType.Star)
@@ -54,7 +49,7 @@ namespace NorviTix.Views
                         LmtSta lmtSta = new LmtSta
                         {
                             Name = "sta_" + name,
-                            Text = name2,
+                            Text = text,
                             Output = name,
                             Margin = new Thickness(0, 3, 0, 5),
                             WidthRequest = 40,
@@ -126,13 +121,14 @@ namespace NorviTix.Views
                 if (IsVisible)
                 {
                     await Task.Delay(2);
-                    if (comId == 8193)
+                    if (comId == 0x2001)
                     {
                         // Divides the raw voltage by 100, so 1331 is shown as 13.31V.
                         var vol = CSysMess.Dm.Vol.Vol / 100f;
-                        lbl_V.Text = (vol).ToString() + "V";
+                        lbl_V.Text = vol.ToString() + "V";
                     }
-                    else if (comId == 7937)
+                    else if (comId == 0x1f01)
+
                     {
                         foreach (var item in grdst.Children)
                         {
