@@ -113,7 +113,7 @@ namespace NorviTix.Views
             GainItem item = sender as GainItem;
             // Computes the change in dB relative to the stored gain, before it is overwritten
             // below. For example, going from -10.00 to -7.50 gives +2.5.
-            var val = (item.Value*100 - Dm.ChGainList[item.StyleId].Gain) / 100;
+            var delta = (item.Value*100 - Dm.ChGainList[item.StyleId].Gain) / 100;
             Dm.ChGainList[item.Channel].Gain = Convert.ToInt16(item.Value * 100);
             foreach (var link in _linkList)
             {
@@ -130,20 +130,20 @@ namespace NorviTix.Views
                     if (g is not null)
                     {
                         var oldval = g.Value;
-                        if (oldval + val > g.MaxValue)
+                        if (oldval + delta > g.MaxValue)
                         {
                             g.Value = g.MaxValue;
                             Dm.ChGainList[ch].Gain = (short)(g.Value * 100);
                             // Only the first matching link is applied.
                             break;
                         }
-                        if (oldval + val < g.MinValue)
+                        if (oldval + delta < g.MinValue)
                         {
                             g.Value = g.MinValue;
                             Dm.ChGainList[ch].Gain = (short)(g.Value * 100);
                             break;
                         }
-                        g.Value = oldval + val;
+                        g.Value = oldval + delta;
                         Dm.ChGainList[ch].Gain = (short)(g.Value * 100);
                         break;
                     }

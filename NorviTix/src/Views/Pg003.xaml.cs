@@ -81,8 +81,7 @@ public partial class Pg003 : ContentView, IVew
         // position is the type index stored in HpList/LpList Type, and the second gives, at the
         // same position, a hex string for the curve control's filter index.
         string[] hltp=pkr[0]["typelist"].ToString().Replace("\n","").Split('|');
-		string[] fillisttp=hltp[0].Split(',');
-        hltpList = fillisttp.ToList();
+        hltpList = hltp[0].Split(',').ToList();
         EqhltpList = hltp[1].Split(',').ToList();
 		
 		string[] nlist = ("ButterWorth 06dB,ButterWorth 12dB,ButterWorth 18dB,ButterWorth 24dB,ButterWorth 36dB,ButterWorth 48dB,"+

@@ -47,23 +47,23 @@ public partial class Pg004 : ContentView, IVew
                 // Keys "Out0", "Out1", ... must match the keys of LimitList, HpList and
                 // LmtStaList; the item names built from them are split on '_' to find the output
                 // again.
-                string sterved = "Out" + i.ToString();
-                if (!_chlist.ContainsKey(sterved))
+                string output = "Out" + i.ToString();
+                if (!_chlist.ContainsKey(output))
                 {
                     string text = "OUT " + (i + 1).ToString();
                     UserCtl.ChCnt Ctrl = new UserCtl.ChCnt();
-                    Ctrl.StyleId = sterved;
-                    if (!_chlist.ContainsKey(sterved)) 
-                        _chlist.Add(sterved, Ctrl);
+                    Ctrl.StyleId = output;
+                    if (!_chlist.ContainsKey(output)) 
+                        _chlist.Add(output, Ctrl);
                     /*============================*/
                     UserCtl.LmtItem thd = new UserCtl.LmtItem();
-                    thd.Name = sterved + "_Thd";
+                    thd.Name = output + "_Thd";
                     thd.Tag = "Thd";
                     thd.WidthRequest = wt;
                     thd.HeightRequest = 85;
                     thd.Auto = false;
                     thd.Margin = new Thickness(0, 20, 0, 20);
-                    thd.Output = sterved;
+                    thd.Output = output;
                     thd.Text = "Threshold";
                     thd.MinValue = -60;
                     thd.MaxValue = 6;
@@ -72,13 +72,13 @@ public partial class Pg004 : ContentView, IVew
                     Ctrl.AddItem(thd);
                     /*============================*/
                     UserCtl.LmtItem attack = new UserCtl.LmtItem();
-                    attack.Name = sterved + "_Atk";
+                    attack.Name = output + "_Atk";
                     attack.Tag = "Atk";
                     attack.WidthRequest = wt;
                     attack.HeightRequest = 85;
                     attack.Auto = true;
                     attack.Margin = new Thickness(40, 20, 0, 20);
-                    attack.Output = sterved;
+                    attack.Output = output;
                     attack.Text = "Attack";
                     attack.MinValue = 0;
                     attack.MaxValue = 200;
@@ -87,13 +87,13 @@ public partial class Pg004 : ContentView, IVew
                     Ctrl.AddItem(attack);
                     /*============================*/
                     UserCtl.LmtItem release = new UserCtl.LmtItem();
-                    release.Name = sterved + "_Rel";
+                    release.Name = output + "_Rel";
                     release.Tag = "Rel";
                     release.WidthRequest = wt;
                     release.HeightRequest = 85;
                     release.Auto = true;
                     release.Margin = new Thickness(40, 20, 0, 20);
-                    release.Output = sterved;
+                    release.Output = output;
                     release.Text = "Release";
                     release.MinValue = 0;
                     release.MaxValue = 990;
@@ -101,19 +101,19 @@ public partial class Pg004 : ContentView, IVew
                     release.ValueChanged += item_ValueChanged;
                     Ctrl.AddItem(release);
                     /*============================*/
-                    thd.Value = SgDev.CSysMess.Dm.LimitList[sterved].Thrd;
+                    thd.Value = SgDev.CSysMess.Dm.LimitList[output].Thrd;
                     // Stored attack is in tenths; dividing gives the value shown.
-                    attack.Value = SgDev.CSysMess.Dm.LimitList[sterved].Attack/10f;
-                    release.Value = SgDev.CSysMess.Dm.LimitList[sterved].Release;
+                    attack.Value = SgDev.CSysMess.Dm.LimitList[output].Attack/10f;
+                    release.Value = SgDev.CSysMess.Dm.LimitList[output].Release;
                     /*============================*/
                     Ctrl.Text = text;
                     vsllmt.Children.Add(Ctrl);
                     /*============================*/
                     grdst.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
                     UserCtl.LmtSta sta = new UserCtl.LmtSta();
-                    sta.Name = "sta_" + sterved;
+                    sta.Name = "sta_" + output;
                     sta.Text = text.Replace(" ", "");
-                    sta.Output = sterved;
+                    sta.Output = output;
                     sta.Margin = new Thickness(0, 5, 0, 5);
                     sta.State = 0;
                     sta.VerticalOptions = LayoutOptions.Fill;
@@ -138,12 +138,12 @@ public partial class Pg004 : ContentView, IVew
         // exist.
         if (!_isIniti) return;
         //進行設定
-        foreach (string sterved in _chlist.Keys)
+        foreach (string output in _chlist.Keys)
         {
-            UserCtl.ChCnt Ctrl = _chlist[sterved];
-            ((Ctrl.FindView(sterved + "_Atk")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[sterved].Attack / 10f;
-            ((Ctrl.FindView(sterved + "_Rel")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[sterved].Release;
-            ((Ctrl.FindView(sterved + "_Thd")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[sterved].Thrd;
+            UserCtl.ChCnt Ctrl = _chlist[output];
+            ((Ctrl.FindView(output + "_Atk")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[output].Attack / 10f;
+            ((Ctrl.FindView(output + "_Rel")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[output].Release;
+            ((Ctrl.FindView(output + "_Thd")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[output].Thrd;
             await Task.Delay(1);
         }
     }
@@ -169,17 +169,17 @@ public partial class Pg004 : ContentView, IVew
     /// </summary>
     private void keyValueChanged(object? sender, EventArgs e)
     {
-        PopKeyBoard item = sender as PopKeyBoard;
-        UserCtl.LmtItem my = item.TriView as UserCtl.LmtItem;
-        switch (item.OptType)
+        PopKeyBoard keyBoard = sender as PopKeyBoard;
+        UserCtl.LmtItem target = keyBoard.TriView as UserCtl.LmtItem;
+        switch (keyBoard.OptType)
         {
             case "Thd":
-                my.Value = item.Value;
-                SgDev.CSysMess.Dm.LimitList[my.Output].Thrd = (short)item.Value;
+                target.Value = keyBoard.Value;
+                SgDev.CSysMess.Dm.LimitList[target.Output].Thrd = (short)keyBoard.Value;
                 if (_auto == true)
                 {
                     //自動設定
-                    double x = 560 * Math.Pow(SgDev.CSysMess.Dm.HpList[my.Output].Fc, -1.042);
+                    double x = 560 * Math.Pow(SgDev.CSysMess.Dm.HpList[target.Output].Fc, -1.042);
                     // x is rounded to a whole number before parsing, so the short holds the
                     // nearest integer; a result above 32767 makes short.Parse throw.
                     short count = short.Parse(x.ToString("0"));
@@ -188,29 +188,29 @@ public partial class Pg004 : ContentView, IVew
                     if (count < 1) count = 1;
                     // Attack is stored in tenths of the displayed unit; the page divides by 10
                     // when showing it and multiplies by 10 when storing it.
-                    SgDev.CSysMess.Dm.LimitList[my.Output].Attack = (short)(count * 10);
-                    SgDev.CSysMess.Dm.LimitList[my.Output].Release = (short)(16 * count);
+                    SgDev.CSysMess.Dm.LimitList[target.Output].Attack = (short)(count * 10);
+                    SgDev.CSysMess.Dm.LimitList[target.Output].Release = (short)(16 * count);
 
-                    UserCtl.ChCnt Ctrl = _chlist[my.Output];
-                    ((Ctrl.FindView(my.Output + "_Atk")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[my.Output].Attack / 10f;
-                    ((Ctrl.FindView(my.Output + "_Rel")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[my.Output].Release;
+                    UserCtl.ChCnt Ctrl = _chlist[target.Output];
+                    ((Ctrl.FindView(target.Output + "_Atk")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[target.Output].Attack / 10f;
+                    ((Ctrl.FindView(target.Output + "_Rel")) as UserCtl.LmtItem).Value = SgDev.CSysMess.Dm.LimitList[target.Output].Release;
                 }
                 break;
             case "Atk":
-                my.Value = item.Value;
+                target.Value = keyBoard.Value;
                 // The keypad value is scaled by 10 before storing, matching the /10f used when the
                 // attack control is filled.
-                SgDev.CSysMess.Dm.LimitList[my.Output].Attack = (short)(item.Value*10);
+                SgDev.CSysMess.Dm.LimitList[target.Output].Attack = (short)(keyBoard.Value*10);
                 break;
             case "Rel":
-                my.Value = item.Value;
-                SgDev.CSysMess.Dm.LimitList[my.Output].Release = (short)item.Value;
+                target.Value = keyBoard.Value;
+                SgDev.CSysMess.Dm.LimitList[target.Output].Release = (short)keyBoard.Value;
                 break;
         }
         byte[] bw = null;
         // Keypad edits are sent at once, without the debounce timer used for dragged values.
-        byte com = byte.Parse(my.Output.Replace("Out",""));
-        SgDev.AmFunBuild.LimitSet(SgDev.CSysMess.Dm.DevInfo.ProId, 0, com, SgDev.CSysMess.Dm.LimitList[my.Output], true,ref bw);
+        byte com = byte.Parse(target.Output.Replace("Out",""));
+        SgDev.AmFunBuild.LimitSet(SgDev.CSysMess.Dm.DevInfo.ProId, 0, com, SgDev.CSysMess.Dm.LimitList[target.Output], true,ref bw);
     }
     /*============================*/
     private void item_ValueChanged(object? sender, EventArgs e)
@@ -272,9 +272,9 @@ public partial class Pg004 : ContentView, IVew
             if (item is UserCtl.ChCnt)
             {
                 UserCtl.ChCnt c = (UserCtl.ChCnt)item;
-                string sterved = c.StyleId;
-                ((c.FindView(sterved + "_Atk")) as UserCtl.LmtItem).Auto = _auto;
-                ((c.FindView(sterved + "_Rel")) as UserCtl.LmtItem).Auto = _auto;
+                string output = c.StyleId;
+                ((c.FindView(output + "_Atk")) as UserCtl.LmtItem).Auto = _auto;
+                ((c.FindView(output + "_Rel")) as UserCtl.LmtItem).Auto = _auto;
             }
         }
     }

@@ -98,8 +98,8 @@ public partial class Pg005 :  IVew
                 {
                     _eqBypass = false;
                 }
-                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)((float)Dm.EqList[_chn][i].Gain / 100),
-                            (float)((float)Dm.EqList[_chn][i].Q / 100), Dm.EqList[_chn][i].Bypass);
+                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)Dm.EqList[_chn][i].Gain / 100,
+                            (float)Dm.EqList[_chn][i].Q / 100, Dm.EqList[_chn][i].Bypass);
             }
 
             lbl_Bypass.IsVisible = _eqBypass;
@@ -169,8 +169,8 @@ public partial class Pg005 :  IVew
 
             // eqfc holds one comma-separated centre frequency per band, indexed like the bands.
             // eqq is a single Q, already scaled by 100, that is applied to every band.
-            string[] pint = findrow[0]["eqfc"].ToString().Split(',');
-            string pintq = findrow[0]["eqq"].ToString();
+            string[] fcList = findrow[0]["eqfc"].ToString().Split(',');
+            string q = findrow[0]["eqq"].ToString();
 
             for (int i = 0; i < Dm.EqList[_chn].Keys.Count; i++)
             {
@@ -178,12 +178,12 @@ public partial class Pg005 :  IVew
                 // A reset clears bypass, zeroes the gain and sets the type to 0 on every band,
                 // then sends all bands in one message.
                 Dm.EqList[_chn][i].Bypass = 0;
-                Dm.EqList[_chn][i].Fc = Convert.ToUInt16(pint[i]);
+                Dm.EqList[_chn][i].Fc = Convert.ToUInt16(fcList[i]);
                 Dm.EqList[_chn][i].Gain = 0;
-                Dm.EqList[_chn][i].Q = Convert.ToInt16(pintq);
+                Dm.EqList[_chn][i].Q = Convert.ToInt16(q);
                 Dm.EqList[_chn][i].Type = 0;
-                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)((float)Dm.EqList[_chn][i].Gain / 100),
-                            (float)((float)Dm.EqList[_chn][i].Q / 100), Dm.EqList[_chn][i].Bypass);
+                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)Dm.EqList[_chn][i].Gain / 100,
+                            (float)Dm.EqList[_chn][i].Q / 100, Dm.EqList[_chn][i].Bypass);
             }
 
             byte[] bdata = null;
@@ -207,8 +207,8 @@ public partial class Pg005 :  IVew
             for (int i = 0; i < Dm.EqList[_chn].Keys.Count; i++)
             {
                 Dm.EqList[_chn][i].Bypass = (byte)(_eqBypass ? 1 : 0);
-                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)((float)Dm.EqList[_chn][i].Gain / 100),
-                            (float)((float)Dm.EqList[_chn][i].Q / 100), Dm.EqList[_chn][i].Bypass);
+                eq.setEq(i, Dm.EqList[_chn][i].Type, (float)Dm.EqList[_chn][i].Fc, (float)Dm.EqList[_chn][i].Gain / 100,
+                            (float)Dm.EqList[_chn][i].Q / 100, Dm.EqList[_chn][i].Bypass);
             }
             byte[] bdata = null;
             AmFunBuild.InEqMultiBpSet(Dm.DevInfo.ProId, 0, 0, Dm.EqList[_chn], true, ref bdata);
@@ -243,36 +243,36 @@ public partial class Pg005 :  IVew
 
                 // Gain is clamped to ±1500 stored units, which is ±15.00 on the curve. Each step
                 // of _increment (100) moves the curve by 1.00.
-                float jg = Dm.EqList[_chn][eq.CurrEqIndex].Gain;
+                float gain = Dm.EqList[_chn][eq.CurrEqIndex].Gain;
                 if (_cbtn == 1)
                 {
-                    if (jg + _increment <= 1500)
+                    if (gain + _increment <= 1500)
                     {
-                        jg += _increment;
+                        gain += _increment;
                     }
                     else
                     {
-                        jg = 1500;
+                        gain = 1500;
                     }
 
                 }
                 else if (_cbtn == -1)
                 {
-                    if (jg - _increment >= -1500)
+                    if (gain - _increment >= -1500)
                     {
-                        jg -= _increment;
+                        gain -= _increment;
                     }
                     else
                     {
-                        jg = -1500;
+                        gain = -1500;
                     }
                 }
 
                 // The curve is only redrawn and a send only queued when the clamp actually changed
                 // the value. Holding at the limit sends nothing.
-                if (jg != Dm.EqList[_chn][eq.CurrEqIndex].Gain)
+                if (gain != Dm.EqList[_chn][eq.CurrEqIndex].Gain)
                 {
-                    Dm.EqList[_chn][eq.CurrEqIndex].Gain = (short)jg;
+                    Dm.EqList[_chn][eq.CurrEqIndex].Gain = (short)gain;
                     eq.setEq(eq.CurrEqIndex, Dm.EqList[_chn][eq.CurrEqIndex].Type, (float)Dm.EqList[_chn][eq.CurrEqIndex].Fc,
                                 (float)Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100, (float)Dm.EqList[_chn][eq.CurrEqIndex].Q / 100,
                                  Dm.EqList[_chn][eq.CurrEqIndex].Bypass);
@@ -297,7 +297,7 @@ public partial class Pg005 :  IVew
             // gain even if the repeat timer never fires.
             if (Dm.EqList[_chn][eq.CurrEqIndex].Gain + _increment >= 1500)
             {
-                Dm.EqList[_chn][eq.CurrEqIndex].Gain = (Int16)(1500);
+                Dm.EqList[_chn][eq.CurrEqIndex].Gain = 1500;
             }
             else
             {
@@ -321,7 +321,7 @@ public partial class Pg005 :  IVew
             if (Dm.EqList[_chn][eq.CurrEqIndex].Gain - _increment <= -1500)
             {
 
-                Dm.EqList[_chn][eq.CurrEqIndex].Gain = (-1500);
+                Dm.EqList[_chn][eq.CurrEqIndex].Gain = -1500;
             }
             else
             {
