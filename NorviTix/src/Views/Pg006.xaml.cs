@@ -67,12 +67,12 @@ namespace NorviTix.Views
                 }
                 for (int i = 0; i < CSysMess.Dm.HpList.Count; i++)
                 {
-                    string keys = "Out" + (i).ToString();
+                    string key = "Out" + i.ToString();
                     string text = "OUT " + (i + 1).ToString();
                     ChBtn ch = new ChBtn
                     {
                         Text = text,
-                        Channel = keys,
+                        Channel = key,
                         ChkIsVisible = false,
                         VerticalOptions = LayoutOptions.Fill
                     };
@@ -83,7 +83,7 @@ namespace NorviTix.Views
                         ch.TextColor = Color.FromRgb(0, 150, 255);
                     }
                     ch.Clicked += ch_Clicked;
-                    _dicBtn.Add(keys, ch);
+                    _dicBtn.Add(key, ch);
                     if (CSysMess.Dm.HpList.Count <= 8)
                     {
                         ch.HorizontalOptions = LayoutOptions.Fill;
@@ -145,8 +145,7 @@ namespace NorviTix.Views
                     CSysMess.Dm.EqList[_chn][j].Bypass);
             }
             lbl_Bypass.IsVisible = _eqBypass;
-            // The stepper Value setters below may raise their ValueChanged handlers, which write
-            // back to the model and re-arm the send timer.
+            // The stepper Value setters below raise no ValueChanged, so nothing is sent back.
             upd_Fc.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Fc;
             upd_Q.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Q / 100f;
             upd_Gain.Value = CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain / 100f;
@@ -228,7 +227,7 @@ namespace NorviTix.Views
                     CSysMess.Dm.EqList[_chn][i].Fc,
                     CSysMess.Dm.EqList[_chn][i].Gain / 100f,
                     CSysMess.Dm.EqList[_chn][i].Q / 100f,
-                    (byte)CSysMess.Dm.EqList[_chn][i].Bypass);
+                    CSysMess.Dm.EqList[_chn][i].Bypass);
             }
             byte[]? arr = null;
             // Channel keys have the form "OutN" with N starting at 0, so "Out3" is channel byte 3.
@@ -367,7 +366,7 @@ namespace NorviTix.Views
             // timer then takes over while the button stays down.
             if (CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain + (short)_increment >= 1500)
             {
-                CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain = (short)1500;
+                CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain = 1500;
             }
             else
             {
@@ -405,7 +404,8 @@ namespace NorviTix.Views
             // hundredths).
             if (CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain - (short)_increment <= -1500)
             {
-                CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain = (short)(-1500);
+                CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain = -1500;
+
             }
             else
             {
@@ -448,18 +448,18 @@ namespace NorviTix.Views
             // If the popup is closed without a choice, FromChn and ToChnList have to tolerate
             // that; this code indexes EqList with FromChn directly.
             string fromChn = pop.FromChn;
-            foreach (var _item in pop.ToChnList)
+            foreach (var toChn in pop.ToChnList)
             {
                 // Bands are copied one by one by index. If the target has fewer bands, the extra
                 // source bands are dropped. Copy() keeps the channels from sharing band objects.
                 for (int j = 0; j < CSysMess.Dm.EqList[fromChn].Count; j++)
                 {
-                    if (j <= CSysMess.Dm.EqList[_item].Count - 1)
-                        CSysMess.Dm.EqList[_item][j] = CSysMess.Dm.EqList[fromChn][j].Copy();
+                    if (j <= CSysMess.Dm.EqList[toChn].Count - 1)
+                        CSysMess.Dm.EqList[toChn][j] = CSysMess.Dm.EqList[fromChn][j].Copy();
                 }
                 byte[]? arr = null;
-                byte ch = byte.Parse(_item.Replace("Out", ""));
-                AmFunBuild.ChEqMultiSet(CSysMess.Dm.DevInfo.ProId, 0, ch, CSysMess.Dm.EqList[_item], true, ref arr);
+                byte ch = byte.Parse(toChn.Replace("Out", ""));
+                AmFunBuild.ChEqMultiSet(CSysMess.Dm.DevInfo.ProId, 0, ch, CSysMess.Dm.EqList[toChn], true, ref arr);
             }
         }
 

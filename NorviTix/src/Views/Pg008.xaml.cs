@@ -13,7 +13,7 @@ public partial class Pg008 : ContentView,IVew
     /// <summary>
     /// Built lazily on the first unit button press and reused by later popups.
     /// </summary>
-    private ObservableCollection<object> _unList = null;
+    private ObservableCollection<object> _unitList = null;
     private bool _isIniti = false;
     /** 界面单位 **/
     private string _unit = "mm";
@@ -146,10 +146,10 @@ public partial class Pg008 : ContentView,IVew
     /// <param name="e"></param>
     private void btn_Unit_Clicked(object sender, EventArgs e)
     {
-        if (_unList == null)
+        if (_unitList == null)
         {
             // Every Idx is 0, so the entries differ only by Text.
-            _unList = new()
+            _unitList = new()
             {
                 new Modes.LstItem() { Text = "mm", Idx = 0 },
                 new Modes.LstItem() { Text = "ms", Idx = 0 },
@@ -165,13 +165,13 @@ public partial class Pg008 : ContentView,IVew
         {
             Size = new Microsoft.Maui.Graphics.Size((float)mw / 4, 153),
         };
-        ctl.SelectedItemChanged += uint_SelectedItemChanged;
-        ctl.ItemList = _unList;
+        ctl.SelectedItemChanged += unit_SelectedItemChanged;
+        ctl.ItemList = _unitList;
         // The popup is not awaited, so this handler returns while the popup is still open.
         Application.Current.MainPage.ShowPopupAsync(ctl);
     }
 
-    private void uint_SelectedItemChanged(object? sender, SelectedChangedEventArgs e)
+    private void unit_SelectedItemChanged(object? sender, SelectedChangedEventArgs e)
     {
         _unit = (e.SelectedItem as Modes.LstItem).Text;
         foreach (var item in vsl.Children)

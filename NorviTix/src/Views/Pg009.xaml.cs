@@ -16,7 +16,7 @@ public partial class Pg009 : ContentView, IVew
 {
     private bool _isRead = false;
     //当前预设位置
-    private int _pIdnx;
+    private int _pstIdx;
     //用于批量读取预设时存储蓝牙数据
     private Queue<byte[]> _datalist = new();
     //设备预设文件根路径
@@ -65,7 +65,7 @@ public partial class Pg009 : ContentView, IVew
         }
         // Resyncs the selected slot with the device's current preset, discarding any selection the
         // user made before the refresh.
-        _pIdnx = CSysMess.Dm.PstInfo.Current;
+        _pstIdx = CSysMess.Dm.PstInfo.Current;
 
         InitFiles();
     }
@@ -98,7 +98,7 @@ public partial class Pg009 : ContentView, IVew
         // StyleId is expected as "btn_N"; N (2..7) becomes the preset slot index used by Save and
         // Load, so the slot numbering follows the button names, not the displayed "memory 1..6"
         // labels.
-        _pIdnx = byte.Parse(ids[1]);
+        _pstIdx = byte.Parse(ids[1]);
     }
     /// <summary>
     /// 保存预设参数
@@ -113,7 +113,7 @@ public partial class Pg009 : ContentView, IVew
         }
         // Slots flagged 1 in Valids already hold data, so overwriting them needs confirmation;
         // empty slots are saved straight away.
-        if (CSysMess.Dm.PstInfo.Valids[_pIdnx] == 1)
+        if (CSysMess.Dm.PstInfo.Valids[_pstIdx] == 1)
         {
             var customAlert = new DisplayAlertEx
             {
@@ -131,11 +131,11 @@ public partial class Pg009 : ContentView, IVew
             }
         }
         byte[] buff = null;
-        AmFunBuild.PstSave(CSysMess.Dm.DevInfo.ProId, (byte)_pIdnx, CSysMess.Dm.PstNames[_pIdnx], true, ref buff);
+        AmFunBuild.PstSave(CSysMess.Dm.DevInfo.ProId, (byte)_pstIdx, CSysMess.Dm.PstNames[_pstIdx], true, ref buff);
         // The slot is marked valid and current locally right after the save command is built,
         // without waiting for a device reply.
-        CSysMess.Dm.PstInfo.Valids[_pIdnx] = 1;
-        CSysMess.Dm.PstInfo.Current = (byte)_pIdnx;
+        CSysMess.Dm.PstInfo.Valids[_pstIdx] = 1;
+        CSysMess.Dm.PstInfo.Current = (byte)_pstIdx;
     }
     /// <summary>
     /// 加载预设参数
@@ -169,13 +169,13 @@ public partial class Pg009 : ContentView, IVew
         }
         // The queue holds the per-slot data packets first and the PstLoad command last, so the
         // device receives the preset contents before being told to load that slot.
-        _datalist = AppCommon.GetDevPresetData((byte)_pIdnx);
+        _datalist = AppCommon.GetDevPresetData((byte)_pstIdx);
         byte[] writedata = null;
-        AmFunBuild.PstLoad(CSysMess.Dm.DevInfo.ProId, (byte)_pIdnx, false, ref writedata);
+        AmFunBuild.PstLoad(CSysMess.Dm.DevInfo.ProId, (byte)_pstIdx, false, ref writedata);
         _datalist.Enqueue(writedata);
         pbar.IsVisible = true;
         pbar.IsRunning = true;
-        CSysMess.Dm.PstInfo.Current = (byte)_pIdnx;
+        CSysMess.Dm.PstInfo.Current = (byte)_pstIdx;
         // Set before the first packet goes out so the reply handler accepts the response; while
         // true, every other button handler on this page returns early.
         _isRead = true;
@@ -239,7 +239,7 @@ public partial class Pg009 : ContentView, IVew
             return;
         }
         grd_Dev.IsVisible = true;
-        grd_Loacl.IsVisible = false;
+        grd_Local.IsVisible = false;
         btn_Dev.Background = Color.FromRgb(20, 20, 20);
         btn_Dev.TextColor = Color.FromRgb(0, 150, 255);
         btn_Local.Background = Color.FromRgb(42, 42, 42);
@@ -257,7 +257,7 @@ public partial class Pg009 : ContentView, IVew
             return;
         }
         grd_Dev.IsVisible = false;
-        grd_Loacl.IsVisible = true;
+        grd_Local.IsVisible = true;
         btn_Dev.Background = Color.FromRgb(42, 42, 42);
         btn_Dev.TextColor = Colors.White;
         btn_Local.Background = Color.FromRgb(20, 20, 20);
@@ -289,8 +289,7 @@ public partial class Pg009 : ContentView, IVew
             var v = new PstItem();
             v.Path = file;
             v.Text = Path.GetFileNameWithoutExtension(file);
-            var tpp = File.GetCreationTime(file);
-            v.CreateTime = tpp.ToString("dd/MM/yyyy HH:mm:ss");
+            v.CreateTime = File.GetCreationTime(file).ToString("dd/MM/yyyy HH:mm:ss");
             v.DelClicked += item_DelClicked;
             v.ViewClicked += item_ViewClicked;
             v.LoadClicked += item_LoadClicked;
@@ -374,8 +373,8 @@ public partial class Pg009 : ContentView, IVew
         var p = new PopView();
         p.FilePath = item.Path;
         p.Text = item.Text;
-        var tpp = File.GetCreationTime(item.Path);
-        p.DateText = tpp.ToString("dd/MM/yyyy HH:mm:ss");
+        p.DateText = File.GetCreationTime(item.Path).ToString("dd/MM/yyyy HH:mm:ss");
+
         Application.Current.MainPage.ShowPopupAsync(p);
     }
     /// <summary>
