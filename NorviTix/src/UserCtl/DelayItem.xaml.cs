@@ -96,8 +96,7 @@ public partial class DelayItem : ContentView
     {
         // The slider position is in tenths of a millimetre; SetVal also rewrites the label, so it
         // runs on every Value or Unit change.
-        float value = AppCommon.MsToMm(Value) * 10;
-        tBar.Value = value;
+        tBar.Value = AppCommon.MsToMm(Value) * 10;
 
         string strVal = "";
         // An unmatched unit leaves only the unit text in the label.
@@ -142,8 +141,8 @@ public partial class DelayItem : ContentView
     private void tBar_ValueChanged(object sender, EventArgs e)
     {
         // Converts slider tenths of a millimetre back to milliseconds before storing.
-        float ms = AppCommon.MmtoMs(tBar.Value / 10f);
-        Value = ms;
+        Value = AppCommon.MmtoMs(tBar.Value / 10f);
+
         ValueChanged?.Invoke(this, new EventArgs());
     }
 

@@ -404,8 +404,7 @@ public partial class MainGain : ContentView
 
         if (_showPecText == false)
         {
-            var chvalue = (float)_value;
-            var stxt = chvalue.ToString() + _unit;
+            var stxt = _value.ToString() + _unit;
             if (stxt == "-0" + _unit)
             {
                 stxt = "0" + _unit;
@@ -425,8 +424,7 @@ public partial class MainGain : ContentView
             lbl_Value.Text = strpecvalue;
         }
 
-        // Raised only from slider movement. Setting Value in code also moves tBar, so it can raise
-        // this event through tBar's handler.
+        // Raised when the slider moves; setting Value in code moves tBar too, so it can raise it as well.
         ValueChanged?.Invoke(this, new EventArgs());
     }
 

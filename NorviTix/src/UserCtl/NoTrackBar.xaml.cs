@@ -74,9 +74,9 @@ namespace NorviTix.UserCtl {
             // Half the height gives fully rounded ends; e.g. height 40 gives a radius of 20. A new
             // shape is set on every size change so the radius follows the height instead of the
             // fixed 20 in XAML.
-            float f_r = (float)height / 2;
+            float radius = (float)height / 2;
             bd.StrokeShape = new RoundRectangle {
-                CornerRadius = new CornerRadius(f_r, f_r, f_r, f_r),
+                CornerRadius = new CornerRadius(radius, radius, radius, radius),
             };
 
         }

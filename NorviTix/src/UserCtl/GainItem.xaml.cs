@@ -73,13 +73,13 @@ public partial class GainItem : ContentView
                 string getStr;
                 // The percentage is the position inside the range, e.g. with -60..6 a value of -27
                 // gives (33/66)*100 = 50%. It divides by zero when MinValue equals MaxValue.
-                float j = ((_value - _minValue) / (_maxValue - _minValue)) * 100;
-                getStr = j.ToString("0") + "%";
+                float percent = ((_value - _minValue) / (_maxValue - _minValue)) * 100;
+                getStr = percent.ToString("0") + "%";
                 lbl_Value.Text = getStr;
             }
             else
             {
-                float getV = (float)Math.Round((double)_value, _places);
+                float getV = (float)Math.Round(_value, _places);
                 string getStr = getV.ToString() + _unit;
                 // Rounding can leave a negative zero that prints with a minus sign, so both the
                 // integer and one-place forms are shown as plain zero.
@@ -265,8 +265,7 @@ public partial class GainItem : ContentView
 
     private void btn_Mute_Pressed(object sender, EventArgs e)
     {
-        // Any nonzero Mute value counts as unmuted-to-be only when it is exactly 1; any other
-        // value becomes 1.
+        // Only a Mute of exactly 1 turns into 0; 0 or any other value becomes 1.
         if (Mute == 1)
             Mute = 0;
         else
@@ -311,8 +310,8 @@ public partial class GainItem : ContentView
         else
         {
             string getStr;
-            float j = ((_value - _minValue) / (_maxValue - _minValue)) * 100;
-            getStr = j.ToString("0") + "%";
+            float percent = ((_value - _minValue) / (_maxValue - _minValue)) * 100;
+            getStr = percent.ToString("0") + "%";
             lbl_Value.Text = getStr;
         }
         ValueChanged?.Invoke(this, new EventArgs());
