@@ -55,7 +55,7 @@ namespace BradeNor
 		public static double CurveDotStart = Math.Log10(20);
 		public static double CurveDotEnd = Math.Log10(22000);
 		public static double Fs = 48000;
-		public static double Pi = 3.141592653589793;
+		public static double Pi = Math.PI;
 	}
 
 	public class Eq

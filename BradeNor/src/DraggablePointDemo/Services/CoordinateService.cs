@@ -57,8 +57,8 @@ namespace DraggablePointDemo.Services
             {
                 // 回退到简单转换
                 return new Point(
-                    (double)controlPoint.X,
-                    (double)controlPoint.Y
+                    controlPoint.X,
+                    controlPoint.Y
                 );
             }
         }
