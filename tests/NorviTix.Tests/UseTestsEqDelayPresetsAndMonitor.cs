@@ -3,10 +3,11 @@ using System.Text.RegularExpressions;
 namespace NorviTix.Tests;
 
 /// <summary>
-/// Jobs 10-18 of JOBS.md, each started as a user starts it: the app run by the host, input through the
-/// screen, the amplifier stand-in on the other end; checked by what the amplifier stores or the screen shows.
+/// The app used from the input EQ page to quitting, each use started as a user starts it: the app run by
+/// the host, input through the screen, the amplifier stand-in on the other end; checked by what the
+/// amplifier stores or the screen shows.
 /// </summary>
-public class JobTests10to18
+public class UseTestsEqDelayPresetsAndMonitor
 {
     // On the EQ curves (1500 wide, TableLeft 32, TableRight 17, TableTop 6, TableBottom 16, axis 20 Hz..22 kHz,
     // +-20 dB): 1 kHz (band 18) lies at x = 32 + 1451 * log(1000/20) / log(22000/20) = 842.6.
@@ -33,7 +34,7 @@ public class JobTests10to18
     static short EqGain(string entry) => BitConverter.ToInt16(Convert.FromHexString(entry), 3);
 
     [Fact]
-    public void Job10_InputEqDragStepHoldBypassReset()
+    public void InputEqDragStepHoldBypassReset()
     {
         string o = new HostRun().Run(Online("tap btn_InEq",
             $"touch eq down {X1k} 322.8", $"touch eq move {X1k} 227.8", $"touch eq up {X1k} 227.8", "wait 400", "amp show",
@@ -54,7 +55,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job11_OutputEqChannelStepperKeypadDragPlusBypassReset()
+    public void OutputEqChannelStepperKeypadDragPlusBypassReset()
     {
         string o = new HostRun().Run(Online("tap btn_ChEq", "tap ChBtn#2/btn",
             $"touch eq down {X1k} 209.7", $"touch eq move {X1k} 148.6", $"touch eq up {X1k} 148.6",   // drag band 18 to +6 dB
@@ -76,7 +77,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job12_PhasePerOutput()
+    public void PhasePerOutput()
     {
         string o = new HostRun().Run(Online("tap btn_Phase", "press PhaseItem#3/btn_Phase180", "amp show",
             "press PhaseItem#3/btn_Phase0", "amp show"));
@@ -87,7 +88,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job13_DelayBySliderAndHeldPlusAndUnitList()
+    public void DelayBySliderAndHeldPlusAndUnitList()
     {
         string o = new HostRun().Run(Online("tap btn_Delay", "slide DelayItem#2/sld 3400", "slide DelayItem#4/sld 6800", "wait 400", "amp show",
             "press DelayItem#2/btn_Add", "wait 600", "release DelayItem#2/btn_Add", "wait 400", "amp show",
@@ -104,7 +105,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job14_DevicePresetSaveAsksBeforeOverwriteLoadReadsBack()
+    public void DevicePresetSaveAsksBeforeOverwriteLoadReadsBack()
     {
         string o = new HostRun().Run(Online("tap btn_Phase", "press PhaseItem#1/btn_Phase180",
             "tap lbl_Titel", "tap btn_Save", "tap btn_3", "tap btn_Save", "amp show",
@@ -122,7 +123,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job15_LocalPresetFileSaveListViewLoadDelete()
+    public void LocalPresetFileSaveListViewLoadDelete()
     {
         var h = new HostRun();
         Directory.CreateDirectory(Path.Combine(h.Data, "DspFiles"));
@@ -146,7 +147,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job16_HeaderPresetButtonListsConfirmsLoads()
+    public void HeaderPresetButtonListsConfirmsLoads()
     {
         string o = new HostRun().Run(Online("tap btn_Phase", "press PhaseItem#1/btn_Phase180",
             "tap lbl_Titel", "tap btn_Save", "tap btn_4", "tap btn_Save",      // slot 4 holds phase 180
@@ -162,7 +163,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job17_MonitorMasterMuteVoltageLimiterLights()
+    public void MonitorMasterMuteVoltageLimiterLights()
     {
         string o = new HostRun().Run(Online("tap btn_Monitor", "amp volt 1180", "amp limit 2 1", "wait 1500",
             "slide sld 3000", "wait 400", "press btn_Mute", "amp show"));
@@ -176,7 +177,7 @@ public class JobTests10to18
     }
 
     [Fact]
-    public void Job18_BackQuits()
+    public void BackQuits()
     {
         string o = new HostRun().Run("tap dev_61806", "tap btn_Delay", "back", "screen");
         Assert.Contains("\napp quit", o);

@@ -1,7 +1,10 @@
 namespace NorviTix.Tests;
 
-/// <summary>Jobs 1-9 of the app, each run from the start through the host against the amplifier stand-in.</summary>
-public class JobTests1to9
+/// <summary>
+/// The app used from its start to the limiter page, each use run from the start through the host
+/// against the amplifier stand-in.
+/// </summary>
+public class UseTestsStartLinkAndOutputs
 {
     static string[] Online(params string[] more) => [.. HostRun.Online, .. more];
 
