@@ -1019,7 +1019,6 @@ namespace NorviTix
                 sb.Append(b);
             }
             return Convert.ToUInt16(sb.ToString(), 2);
-
         }
         /// <summary>
         /// Returns the element itself when it is a Page, otherwise the nearest Page ancestor, or

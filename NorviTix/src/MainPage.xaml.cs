@@ -503,7 +503,6 @@ public partial class MainPage : ContentPage
         pg03.CopyChannel();
 
 
-
     }
 
     private void btn_Set_Clicked(object sender, EventArgs e)

@@ -142,7 +142,6 @@ public partial class DelayItem : ContentView
     {
         // Converts slider tenths of a millimetre back to milliseconds before storing.
         Value = AppCommon.MmtoMs(tBar.Value / 10f);
-
         ValueChanged?.Invoke(this, new EventArgs());
     }
 

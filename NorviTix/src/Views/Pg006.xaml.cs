@@ -405,7 +405,6 @@ namespace NorviTix.Views
             if (CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain - (short)_increment <= -1500)
             {
                 CSysMess.Dm.EqList[_chn][eq.CurrEqIndex].Gain = -1500;
-
             }
             else
             {

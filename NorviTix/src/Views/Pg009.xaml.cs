@@ -374,7 +374,6 @@ public partial class Pg009 : ContentView, IVew
         p.FilePath = item.Path;
         p.Text = item.Text;
         p.DateText = File.GetCreationTime(item.Path).ToString("dd/MM/yyyy HH:mm:ss");
-
         Application.Current.MainPage.ShowPopupAsync(p);
     }
     /// <summary>

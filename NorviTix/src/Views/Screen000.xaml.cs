@@ -128,7 +128,6 @@ namespace NorviTix.Views
                         lbl_V.Text = vol.ToString() + "V";
                     }
                     else if (comId == 0x1f01)
-
                     {
                         foreach (var item in grdst.Children)
                         {
